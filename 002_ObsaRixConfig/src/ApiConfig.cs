@@ -6,7 +6,7 @@ public static class ApiConfig
     /// Keep this without a trailing slash, because every endpoint method adds its own leading
     /// slash; adding one would produce a double slash.
     /// </summary>
-    public static string HostUrl { get; } = "https://www.service.example";
+    public static string HostUrl { get; } = Environment.GetEnvironmentVariable("OBSARIX_API_HOST") ?? "https://www.service.example";
 
     /// <summary>
     /// 获取 Saas后台软件帮助_支持联系类型

@@ -181,13 +181,13 @@ namespace ObsaRix.Service
         /// <summary>
         /// 启动网站
         /// </summary>
-        /// <param name="OpenBrowser"></param>
-        /// <param name="PositionDescr"></param>
-        /// <param name="UpdateWebsiteStatus"></param>
-        /// <param name="StartSuccess"></param>
-        public async void StartWebsite(bool OpenBrowser, string PositionDescr, Action<string> UpdateWebsiteStatus, Action StartSuccess)
+        /// <param name="openBrowser"></param>
+        /// <param name="caller"></param>
+        /// <param name="updateStatus"></param>
+        /// <param name="enableButtons"></param>
+        public async void StartWebsite(bool openBrowser, string caller, Action<string>? updateStatus = null, Action? enableButtons = null)
         {
-            ObsaRixWebsite.Utils.LogUtils.LogInfo("启动位置：" + PositionDescr, ObsaRixWebsite.Model.LogType.StartWebsitePosition);//记录请求启动网站位置 
+            ObsaRixWebsite.Utils.LogUtils.LogInfo("启动位置：" + caller, ObsaRixWebsite.Model.LogType.StartWebsitePosition);//记录请求启动网站位置 
             // While StartUpdate is set, start requests are logged and then ignored.
             if (StartUpdate)
             {
@@ -225,21 +225,21 @@ namespace ObsaRix.Service
                         if (IsPortInUse(WebsitePort))
                         {
                             isReady = true;
-                            UpdateWebsiteStatus?.Invoke("准备启动...");
+                            updateStatus?.Invoke("准备启动...");
                             break;
                         }
                         int elapsedSeconds = (int)startupStopwatch.Elapsed.TotalSeconds;
                         if (elapsedSeconds != lastDisplayedSecond)
                         {
                             lastDisplayedSecond = elapsedSeconds;
-                            UpdateWebsiteStatus?.Invoke("正在启动端口(" + elapsedSeconds + "秒)...");
+                            updateStatus?.Invoke("正在启动端口(" + elapsedSeconds + "秒)...");
                         }
                         await Task.Delay(250);
                     }
                     if (isReady)
                     {
                         //打开浏览器
-                        if (OpenBrowser)
+                        if (openBrowser)
                         {
                             try
                             {
@@ -267,7 +267,7 @@ namespace ObsaRix.Service
                         }
                         // Runs even when opening the browser failed, because that error is caught
                         // above.
-                        StartSuccess?.Invoke();
+                        enableButtons?.Invoke();
                     }
                 }
                 catch (Exception ex)

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using ObsaRixWebsite.BLL;
+using ObsaRixWebsite.DAL;
+using ObsaRixWebsite.Model;
+using ObsaRixWebsite.Utils;
+
+namespace ObsaRix.Service
+{
+    /// <summary>
+    /// 文件夹监控：监控“自动入库”文件夹（SystemInfo.si_paths，JSON 路径数组），新文件复制到 uploads 并入库
+    /// </summary>
+    public class FileWatcherService
+    {
+        private readonly string mUploadsPath;
+        private readonly SystemInfoBLL mSystemInfoBLL;
+        private readonly FileBLL mFileBLL;
+        private readonly FloderListBLL mFloderListBLL;
+        private readonly List<FileSystemWatcher> mWatchers = new List<FileSystemWatcher>();
+        /// <summary>
+        /// 入库一次处理一个文件
+        /// </summary>
+        private readonly object mLock = new object();
+
+        public FileWatcherService()
+        {
+            string webSitePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Website");
+            mUploadsPath = Path.Combine(webSitePath, "wwwroot", "uploads");
+            var dataHelper = new DataHelper20251029(Path.Combine(webSitePath, "ObsaRix.db"));
+            mSystemInfoBLL = new SystemInfoBLL(dataHelper);
+            mFileBLL = new FileBLL(dataHelper);
+            mFloderListBLL = new FloderListBLL(dataHelper);
+        }
+
+        /// <summary>
+        /// 按数据库里的文件夹列表重新建立监控
+        /// </summary>
+        public void LoadWatchFolderList()
+        {
+            StopAll();
+            string paths = mSystemInfoBLL.GetTop1Model()?.si_paths ?? "";
+            if (paths == "")
+            {
+                return;
+            }
+            foreach (string folder in JsonConvert.DeserializeObject<List<string>>(paths) ?? new List<string>())
+            {
+                if (!Directory.Exists(folder))
+                {
+                    LogUtils.LogInfo("监控文件夹不存在：" + folder, LogType.LogErr);
+                    continue;
+                }
+                var watcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true };
+                watcher.Created += (s, e) => Task.Run(() => AddFileAsync(folder, e.FullPath));
+                watcher.EnableRaisingEvents = true;
+                lock (mWatchers)
+                {
+                    mWatchers.Add(watcher);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 停止全部监控
+        /// </summary>
+        public void StopAll()
+        {
+            lock (mWatchers)
+            {
+                foreach (var watcher in mWatchers)
+                {
+                    watcher.Dispose();
+                }
+                mWatchers.Clear();
+            }
+        }
+
+        /// <summary>
+        /// 新文件写完后复制到 uploads/{监控文件夹名}/{子目录}/ 并记录文件夹与文件
+        /// </summary>
+        private async Task AddFileAsync(string folder, string path)
+        {
+            try
+            {
+                // 等文件写完（最多约 60 秒）
+                for (int i = 0; i < 120; i++)
+                {
+                    if (!File.Exists(path))
+                    {
+                        return;
+                    }
+                    try
+                    {
+                        using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) { }
+                        break;
+                    }
+                    catch (IOException)
+                    {
+                        await Task.Delay(500);
+                    }
+                }
+                string relDir = Path.GetRelativePath(folder, Path.GetDirectoryName(path)!);
+                string route = "/" + new DirectoryInfo(folder).Name + "/" + (relDir == "." ? "" : relDir.Replace('\\', '/') + "/");
+                lock (mLock)
+                {
+                    AddFolders(route);
+                    string targetDir = mUploadsPath + route.Replace('/', Path.DirectorySeparatorChar);
+                    Directory.CreateDirectory(targetDir);
+                    string fileName = Path.GetFileName(path);
+                    string relName = fileName;
+                    if (File.Exists(Path.Combine(targetDir, relName)))
+                    {
+                        relName = Path.GetFileNameWithoutExtension(fileName) + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + Path.GetExtension(fileName);
+                    }
+                    File.Copy(path, Path.Combine(targetDir, relName));
+                    mFileBLL.InsertUploadFile(fileName, relName, new FileInfo(path).Length, route);
+                    mSystemInfoBLL.SetWaitGetThumbnail(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtils.LogInfo("自动入库失败（" + path + "）：" + ex.Message, LogType.LogErr);
+            }
+        }
+
+        /// <summary>
+        /// 逐级补齐文件夹记录，如 /照片/2024/ 依次记录 /照片/、/照片/2024/
+        /// </summary>
+        private void AddFolders(string route)
+        {
+            string parent = "";
+            string path = "/";
+            foreach (string name in route.Trim('/').Split('/'))
+            {
+                path += name + "/";
+                if (mFloderListBLL.GetModelForPathUpdate(path) == null)
+                {
+                    mFloderListBLL.Insert(new FloderListModel
+                    {
+                        fl_path = path,
+                        fl_name = name,
+                        fl_preId = parent == "" ? "0" : mFloderListBLL.GetId(parent).ToString(),
+                        fl_userId = 1
+                    });
+                }
+                parent = path;
+            }
+        }
+    }
+}
