@@ -132,7 +132,7 @@ namespace ObsaRix.BLL
                 return await DownloadCache.GetOrDownloadAsync(directory, text, resolvedSpeaker, async (outputPath, downloadToken) =>
                 {
                     // The login token is read from the local database each time the callback runs.
-                    var databasePath = Path.Combine(AppContext.BaseDirectory, "Database", "system.db");
+                    var databasePath = Path.Combine(AppContext.BaseDirectory, "Website", "ObsaRix.db");
                     if (!File.Exists(databasePath))
                     {
                         throw new InvalidOperationException("本地数据库不存在");
@@ -175,7 +175,7 @@ namespace ObsaRix.BLL
                 ["ui_token"] = voice,
                 ["scene"] = "py_comment"
             };
-            using var httpRequest = new HttpRequestMessage(HttpMethod.Post, "https://apps.voice-api.example/Api/IndexApi/getVoiceSources");
+            using var httpRequest = new HttpRequestMessage(HttpMethod.Post, (Environment.GetEnvironmentVariable("OBSARIX_API_HOST") ?? "https://apps.voice-api.example") + "/Api/IndexApi/getVoiceSources");
             httpRequest.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
             httpRequest.Content = new StringContent(request.ToString(), System.Text.Encoding.UTF8, "application/json");
             using var response = await client.SendAsync(httpRequest, cancellationToken).ConfigureAwait(false);
