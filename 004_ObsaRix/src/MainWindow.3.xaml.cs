@@ -171,6 +171,11 @@ namespace ObsaRix
             controllerBarPanel.Children.Add(rechargePanel);
             controllerBarPanel.Children.Add(exitPanel);
 
+            //最小化
+            Button minimizeBtn = new() { Content = "—", FontSize = 12, Margin = new Thickness(10, 0, 0, 0), Background = Brushes.Transparent, BorderThickness = new Thickness(0), Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999), Cursor = Cursors.Hand, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            minimizeBtn.Click += MinimizeBtn_Click;
+            controllerBarPanel.Children.Add(minimizeBtn);
+
 
             DockPanel.SetDock(controllerBarPanel, Dock.Right);
             topDockPanel.Children.Add(controllerBarPanel);
@@ -607,6 +612,9 @@ namespace ObsaRix
                 // 如果已安装，隐藏开启AI识图按钮
                 Btn_OpenAI.Visibility = System.Windows.Visibility.Collapsed;
             }
+
+            // 错误/状态提示：最下方按钮之下
+            controllersGrid.Children.Add(lblForError);
 
             SetWebSiteControlBtn(false);
             

@@ -32,8 +32,6 @@ using ObsaRixWebsite.Model;
 using ObsaRixWebsite.DAL;
 using ObsaRix.Service;
 using ObsaRix.Utils;
-using MonoTorrent;
-using MonoTorrent.Client;
 using System.Net.Sockets;
 using System.Runtime;
 using System.Text.Encodings.Web;

@@ -22,7 +22,6 @@ using System.Text;
 using System.Text.Json;
 using System.Net.NetworkInformation;
 using ObsaRix.BLL;
-using ObsaRix.Config.Global;
 
 using ObsaRix.Data;
 using System.Data;
@@ -31,15 +30,9 @@ using System.Net.Http;
 using System.Windows.Documents;
 using System.Security.Principal;
 using ObsaRix.Service;
-using ObsaRix.Services;
 using ObsaRix.View;
 using ZXing;
 using SkiaSharp;
-using ObsaRix.Services.OCRServices;
-using ObsaRix.Services.WhisperServices;
-using ObsaRix.Services.DetectObject;
-using ObsaRix.Services.CropImage;
-using ObsaRix.Services.BackendProcess;
 
 
 
@@ -918,7 +911,7 @@ namespace ObsaRix
             // The first automatic update check is pushed back 10 minutes because one silent check
             // runs right now.
             _nextUpdateCheckUtc = DateTime.UtcNow.AddMinutes(10);
-            CheckUpdate(silentIfNoUpdate: true);
+            CheckUpdate(true);
             await CheckAndExtractUpdateZipAsync();
         }
 
@@ -937,7 +930,7 @@ namespace ObsaRix
                 if (DateTime.UtcNow >= _nextUpdateCheckUtc)
                 {
                     _nextUpdateCheckUtc = DateTime.UtcNow.AddMinutes(10);
-                    CheckUpdate();
+                    CheckUpdate(false);
                 }
             }
         }

@@ -18,7 +18,6 @@ using ObsaRixWebsite.DAL;
 using ObsaRixWebsite.Model;
 using ObsaRixWebsite.Utils;
 using ObsaRixWebsite.View;
-using ObsaRixWebsite.View.Analysis;
 using static ObsaRixWebsite.Utils.ImageRecognitionService;
 
 namespace ObsaRix

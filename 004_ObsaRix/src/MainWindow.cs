@@ -334,6 +334,7 @@ namespace ObsaRix
                         };
                         voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
                         {
+                            MenuNasPath_Click(sender, e);
                         };
                         Grid.SetRow(voiceToggleIcon, row);
                         Grid.SetColumn(voiceToggleIcon, col);

@@ -344,6 +344,10 @@ namespace ObsaRix
         Button btn_manage_permission = null;
         ProgressBar pbUnzipProgress;
         Label labProgressPersent;
+        /// <summary>
+        /// 错误/状态提示（控制面板底部）
+        /// </summary>
+        Label lblForError = new Label { Height = 20, Padding = new Thickness(0), FontSize = 11, Foreground = Brushes.Red, HorizontalContentAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Bottom };
         Button btn_open_website = null;
         Label lab_voice_lisener;
         Button btn_reset_count = null;
@@ -576,7 +580,7 @@ namespace ObsaRix
                 // that job on this tick.
                 if (model.si_wait_get_thumbnail == "1")
                 {
-                    await GetThumbnail();
+                    await GetThumbnailPicAsync();
                 }
                 if (model.si_wait_convert_video == "1")
                 {
@@ -893,11 +897,8 @@ namespace ObsaRix
         /// <returns></returns>
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            // 定义一个自定义消息ID（应与第一个启动的应用程序使用的ID相同）
-            uint wmShowMe = RegisterWindowMessage("WM_SHOWME_OBSARIX");
-
             // handled is set only for this message. All other messages pass on to WPF.
-            if (msg == wmShowMe)
+            if (msg == _wmShowMe)
             {
                 // 接收到第二个应用程序的消息，显示主窗口
                 ShowMainWindow();

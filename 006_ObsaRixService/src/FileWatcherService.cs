@@ -106,7 +106,7 @@ namespace ObsaRix.Service
                 string route = "/" + new DirectoryInfo(folder).Name + "/" + (relDir == "." ? "" : relDir.Replace('\\', '/') + "/");
                 lock (mLock)
                 {
-                    AddFolders(route);
+                    mFloderListBLL.AddFolders(route);
                     string targetDir = mUploadsPath + route.Replace('/', Path.DirectorySeparatorChar);
                     Directory.CreateDirectory(targetDir);
                     string fileName = Path.GetFileName(path);
@@ -123,30 +123,6 @@ namespace ObsaRix.Service
             catch (Exception ex)
             {
                 LogUtils.LogInfo("自动入库失败（" + path + "）：" + ex.Message, LogType.LogErr);
-            }
-        }
-
-        /// <summary>
-        /// 逐级补齐文件夹记录，如 /照片/2024/ 依次记录 /照片/、/照片/2024/
-        /// </summary>
-        private void AddFolders(string route)
-        {
-            string parent = "";
-            string path = "/";
-            foreach (string name in route.Trim('/').Split('/'))
-            {
-                path += name + "/";
-                if (mFloderListBLL.GetModelForPathUpdate(path) == null)
-                {
-                    mFloderListBLL.Insert(new FloderListModel
-                    {
-                        fl_path = path,
-                        fl_name = name,
-                        fl_preId = parent == "" ? "0" : mFloderListBLL.GetId(parent).ToString(),
-                        fl_userId = 1
-                    });
-                }
-                parent = path;
             }
         }
     }
