@@ -15,6 +15,8 @@ internal sealed partial class FrameStreamWindow
         var window = WindowOverlay.ShowOnOwnThread(() => new FrameStreamWindow(toolPath, sourcePath, filterArgs, width, height, anchorX, anchorY, backgroundMode, duration), cancellationToken);
         cancellationToken.ThrowIfCancellationRequested();
         if (window.failure != null) throw window.failure;
+        // Esc 或用户在播放结束前关闭窗口时，OnLoaded 的后续不再运行，按未完成处理
+        if (!window.completed) throw new OperationCanceledException(EncodedStrings.Decode(-107427346L));
     }
 
     /// <summary>
@@ -39,7 +41,7 @@ internal sealed partial class FrameStreamWindow
     {
         var directory = Path.GetDirectoryName(toolPath);
         var player = string.IsNullOrEmpty(directory) ? "ffplay" : Path.Combine(directory, "ffplay" + Path.GetExtension(toolPath));
-        return StartProcess(player, $"-hide_banner -loglevel error -nodisp -autoexit{DurationArgs()} \"{sourcePath}\"", false);
+        return StartProcess(File.Exists(player) ? player : "ffplay", $"-hide_banner -loglevel error -nodisp -autoexit{DurationArgs()} \"{sourcePath}\"", false);
     }
 
     private string DurationArgs() => duration > 0 ? $" -t {duration}" : string.Empty;

@@ -55,6 +55,8 @@ namespace ObsaRix.Service
                 }
                 var watcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true };
                 watcher.Created += (s, e) => Task.Run(() => AddFileAsync(folder, e.FullPath));
+                // 浏览器下载先写临时文件，完成后改成正式文件名
+                watcher.Renamed += (s, e) => Task.Run(() => AddFileAsync(folder, e.FullPath));
                 watcher.EnableRaisingEvents = true;
                 lock (mWatchers)
                 {
@@ -85,8 +87,8 @@ namespace ObsaRix.Service
         {
             try
             {
-                // 等文件写完（最多约 60 秒）
-                for (int i = 0; i < 120; i++)
+                // 等文件写完（文件被改名或删除则放弃）
+                while (true)
                 {
                     if (!File.Exists(path))
                     {

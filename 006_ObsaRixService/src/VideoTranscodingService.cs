@@ -36,7 +36,7 @@ namespace ObsaRix.Service
         }
 
         /// <summary>
-        /// 转换全部待转换的视频；已在转换时直接返回
+        /// 转换一个待转换的视频（其余留给下次调用：媒体定时器在两次之间还要生成缩略图）；已在转换时直接返回
         /// </summary>
         /// <param name="progress">进度（0-100）与说明</param>
         public Task GetWaitConvertVideoAsync(Action<double, string> progress)
@@ -54,7 +54,7 @@ namespace ObsaRix.Service
                     string convertPath = Path.Combine(uploadsPath, "ConvertVideo");
                     Directory.CreateDirectory(convertPath);
                     var files = mFileBLL.GetWaitConvertFiles();
-                    while (files.Count > 0 && !mCancelled)
+                    if (files.Count > 0 && !mCancelled)
                     {
                         var file = files[0];
                         string source = uploadsPath + (file.f_route + file.f_files_rel_name).Replace('/', Path.DirectorySeparatorChar);
@@ -64,7 +64,7 @@ namespace ObsaRix.Service
                         if (mCancelled)
                         {
                             File.Delete(target);
-                            break;
+                            return;
                         }
                         if (error == "")
                         {
@@ -83,7 +83,7 @@ namespace ObsaRix.Service
                             progress(100, "视频转码完成");
                         }
                     }
-                    if (!mCancelled)
+                    if (!mCancelled && files.Count == 0)
                     {
                         mSystemInfoBLL.SetWaitConvertVideo(false);
                     }

@@ -39,8 +39,8 @@ namespace ObsaRix.Service
             {
                 throw new InvalidOperationException("未检测到麦克风设备");
             }
-            mWaveIn = new WaveInEvent { WaveFormat = new WaveFormat(SampleRate, 16, 1) };
-            mWaveIn.DataAvailable += (s, e) =>
+            var waveIn = new WaveInEvent { WaveFormat = new WaveFormat(SampleRate, 16, 1) };
+            waveIn.DataAvailable += (s, e) =>
             {
                 if (mRecognizer.AcceptWaveform(e.Buffer, e.BytesRecorded))
                 {
@@ -51,7 +51,9 @@ namespace ObsaRix.Service
                     }
                 }
             };
-            mWaveIn.StartRecording();
+            // 开始录音成功后才记下，失败时下次 Start 会重试
+            waveIn.StartRecording();
+            mWaveIn = waveIn;
         }
 
         /// <summary>

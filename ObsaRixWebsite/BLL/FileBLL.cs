@@ -94,10 +94,10 @@ namespace ObsaRixWebsite.BLL
             }
             using var conn = mDataHelper.Open();
             using var tran = conn.BeginTransaction();
-            var args = new object?[] { newRoute, oldRoute, oldRoute.Length + 1, oldRoute + "%", newFolderName };
-            using var cmd = DataHelper20251029.CreateCommand(conn, "update File set f_route=@p0||substr(f_route,@p2) where f_route like @p3", args);
+            var args = new object?[] { newRoute, oldRoute, oldRoute.Length + 1, oldRoute.Length, newFolderName };
+            using var cmd = DataHelper20251029.CreateCommand(conn, "update File set f_route=@p0||substr(f_route,@p2) where substr(f_route,1,@p3)=@p1", args);
             int count = cmd.ExecuteNonQuery();
-            cmd.CommandText = "update FloderList set fl_path=@p0||substr(fl_path,@p2) where fl_path like @p3";
+            cmd.CommandText = "update FloderList set fl_path=@p0||substr(fl_path,@p2) where substr(fl_path,1,@p3)=@p1";
             cmd.ExecuteNonQuery();
             cmd.CommandText = "update FloderList set fl_name=@p4 where fl_path=@p0";
             cmd.ExecuteNonQuery();

@@ -25,6 +25,5 @@ namespace ObsaRixWebsite.Model
     {
         public const string Status_Success = "200";
         public const string Status_Token_Err = "401";
-        public const string Status_Err = "500";
     }
 }

@@ -2,7 +2,8 @@
 // AutomationCommentSpeech). All state is kept in memory. Start:
 //   dotnet run --project stubs/ServiceApi -- --urls "http://127.0.0.1:5180;https://127.0.0.1:5181" --version 3.10
 // --version is the newest version CheckUpdate reports. The https address (ASP.NET Core development
-// certificate) is needed only for the voice download.
+// certificate) is needed only for the voice download; the voice is read aloud by Windows' own speech
+// synthesizer (System.Speech), so it works on Windows only.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -20,10 +21,9 @@ string newestVersion = app.Configuration["version"] ?? "3.09";
 var smsCodes = new ConcurrentDictionary<string, string>();
 var tokens = new ConcurrentDictionary<string, string>();
 var paidOrders = new ConcurrentDictionary<string, bool>();
-byte[] voiceBytes = MakeSilentWav();
-string voiceSha256 = Convert.ToHexString(SHA256.HashData(voiceBytes));
+var voices = new ConcurrentDictionary<string, byte[]>();
 
-app.MapPost("/Api/IndexApi/getVoiceSources", (HttpRequest request, IServer server) =>
+app.MapPost("/Api/IndexApi/getVoiceSources", async (HttpRequest request, IServer server) =>
 {
     string token = request.Headers.Authorization.ToString().Replace("Bearer ", "");
     if (!tokens.ContainsKey(token))
@@ -35,13 +35,25 @@ app.MapPost("/Api/IndexApi/getVoiceSources", (HttpRequest request, IServer serve
     {
         return Results.Json(new { status_code = "500", message = "未配置 https 地址" }, statusCode: 500);
     }
+    byte[] wav;
+    try
+    {
+        // AutomationCommentSpeech 把要朗读的文本放在 speaker 字段
+        wav = Speak(Str(await ReadBody(request), "speaker"));
+    }
+    catch (PlatformNotSupportedException)
+    {
+        return Results.Json(new { status_code = "500", message = "语音合成只能在 Windows 上运行" }, statusCode: 500);
+    }
+    string file = Guid.NewGuid().ToString("N") + ".wav";
+    voices[file] = wav;
     return Results.Json(new
     {
         status_code = "200",
-        data = new { source_url = https + "/voice/silence.wav", complementary_size = voiceBytes.Length.ToString(), complementary_sha256 = voiceSha256 }
+        data = new { source_url = https + "/voice/" + file, complementary_size = wav.Length.ToString(), complementary_sha256 = Convert.ToHexString(SHA256.HashData(wav)) }
     });
 });
-app.MapGet("/voice/silence.wav", () => Results.Bytes(voiceBytes, "audio/wav"));
+app.MapGet("/voice/{file}", (string file) => voices.TryGetValue(file, out var wav) ? Results.Bytes(wav, "audio/wav") : Results.NotFound());
 app.MapPost("/Api/TestPayOrder", async (HttpRequest request) =>
 {
     string orderNo = Str(await ReadBody(request), "order_no");
@@ -150,16 +162,14 @@ static async Task<JsonObject> ReadBody(HttpRequest request)
 static string Str(JsonObject body, string name) => body[name]?.ToString() ?? "";
 
 /// <summary>
-/// 0.2 秒 16 kHz 单声道静音 WAV
+/// 用 Windows 自带的语音合成把文本读成 WAV（其他系统抛 PlatformNotSupportedException）
 /// </summary>
-static byte[] MakeSilentWav()
+static byte[] Speak(string text)
 {
-    int dataLength = 3200 * 2;
+    using var synthesizer = new System.Speech.Synthesis.SpeechSynthesizer();
     using var ms = new MemoryStream();
-    using var w = new BinaryWriter(ms);
-    w.Write("RIFF"u8); w.Write(36 + dataLength); w.Write("WAVE"u8);
-    w.Write("fmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(16000); w.Write(32000); w.Write((short)2); w.Write((short)16);
-    w.Write("data"u8); w.Write(dataLength); w.Write(new byte[dataLength]);
-    w.Flush();
+    synthesizer.SetOutputToWaveStream(ms);
+    synthesizer.Speak(text);
+    synthesizer.SetOutputToNull();
     return ms.ToArray();
 }

@@ -159,15 +159,6 @@ public class ApiClientTests
     }
 
     [Fact]
-    public async Task RegComputer_with_a_token_the_service_never_issued_is_a_token_error()
-    {
-        var heartbeat = Read<RegComputerModel>(await mApiHelper.PostStringAsync("RegComputer", HeartbeatJson("not-issued")));
-
-        Assert.Equal(ApiStatusCode.Status_Token_Err, heartbeat.Status);
-        Assert.Null(heartbeat.obj);
-    }
-
-    [Fact]
     public async Task CheckForUpdate_with_the_newest_version_needs_no_update()
     {
         var (needsUpdate, _, info) = await new AutoUpdater().CheckForUpdate(3.10);

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using ObsaRix.Utils;
 using ObsaRixWebsite.BLL;
 using ObsaRixWebsite.Model;
 using Xunit;
@@ -119,5 +122,73 @@ public class DataLayerTests
         bll.SaveOrUpdate("LastRunTicks", "2");
         Assert.Equal("2", bll.GetModel("LastRunTicks")!.sg_value);
         Assert.Equal(1L, db.ExecuteScalar("select count(*) from SysGuard"));
+    }
+
+    [Fact]
+    public void Default_script_is_replaced_on_each_start_and_a_user_script_of_that_name_stays()
+    {
+        var db = SystemDataTests.NewDatabase();
+        var bll = new ScriptsBLL(db);
+        AddScript(bll, "QQ文件传输", "");
+        for (int i = 0; i < 2; i++)
+        {
+            bll.DelDefaultScript();
+            bll.Insert(new ScriptsModel { s_name = "QQ文件传输", s_script = "[]", s_show = "0", s_addtime = "2025-01-01 00:00:00" });
+        }
+        Assert.Equal(1L, db.ExecuteScalar("select count(*) from Scripts where s_show=0"));
+        Assert.Equal(1L, db.ExecuteScalar("select count(*) from Scripts where s_show=1"));
+    }
+
+    [Fact]
+    public void Website_import_links_each_row_to_the_id_its_insert_returned()
+    {
+        var db = SystemDataTests.NewDatabase();
+        var job = new JobsBLL(db).Insert(new JobsRequest { name = "设计" }, 1);
+        var categories = new WebsiteCategoriesBLL(db);
+        var category = categories.Insert(new WebsiteCategoriesRequest { job_id = job.obj!.j_id, user_id = "1", title = "素材", is_top_menu = "1", sub_title = "" }, 1);
+        Assert.Equal(ApiStatusCode.Status_Success, category.Status);
+        Assert.Equal(category.obj!.wc_id, categories.GetModel("素材", Convert.ToInt32(job.obj.j_id), 1)!.wc_id);
+
+        var link = new WebsiteLinksBLL(db).Insert(new WebsiteLinksRequest { category_id = Convert.ToInt32(category.obj.wc_id), user_id = "1", name = "n", url = "u" }, 1);
+        Assert.Equal(category.obj.wc_id, link.obj!.wl_category_id);
+    }
+
+    [Fact]
+    public void Login_keeps_one_admin_whose_token_is_the_latest()
+    {
+        var db = SystemDataTests.NewDatabase();
+        var bll = new UserInfoBLL(db);
+        Assert.Null(bll.GetAdminModel());
+        bll.SaveAdminToken("13800000000", "t1");
+        bll.SaveAdminToken("13800000000", "t2");
+        Assert.Equal("t2", bll.GetAdminModel()!.ui_token);
+        Assert.Equal(1L, db.ExecuteScalar("select count(*) from UserInfo"));
+    }
+
+    [Fact]
+    public void Rename_moves_only_the_files_own_folder()
+    {
+        var db = SystemDataTests.NewDatabase();
+        string uploads = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(uploads, "2024_01"));
+        new FloderListBLL(db).AddFolders("/2024_01/");
+        db.ExecuteNonQuery("insert into File (f_files_name,f_files_rel_name,f_files_img,f_files_size,f_type,f_route,f_upload_time,f_file_extensions) values ('a.jpg','a.jpg','',1,'jpg','/2024_01/','2025-01-01','.jpg'),('b.jpg','b.jpg','',1,'jpg','/2024-01/','2025-01-01','.jpg')");
+
+        Assert.Equal(1, new FileBLL(db).Rename(1, uploads, 1, "a", out _));
+        Assert.True(Directory.Exists(Path.Combine(uploads, "a")));
+        Assert.Equal("/2024-01/", db.ExecuteScalar("select f_route from File where f_id=2"));
+        Assert.Equal("a", db.ExecuteScalar("select fl_name from FloderList where fl_path='/a/'"));
+        Directory.Delete(uploads, true);
+    }
+
+    [Fact]
+    public void Available_port_is_the_preferred_one_unless_it_is_taken()
+    {
+        var listener = new TcpListener(IPAddress.Any, 0);
+        listener.Start();
+        int taken = ((IPEndPoint)listener.LocalEndpoint).Port;
+        Assert.NotEqual(taken, NetworkHelper.GetAvailablePort(taken));
+        listener.Stop();
+        Assert.Equal(taken, NetworkHelper.GetAvailablePort(taken));
     }
 }

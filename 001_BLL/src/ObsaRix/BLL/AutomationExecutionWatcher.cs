@@ -37,6 +37,8 @@ namespace ObsaRix.BLL
             private const uint UnattendedMilliseconds = 30 * 60 * 1000;
             private Timer? mTimer;
             private bool mEscDown;
+            /// <summary>看守启动时刻：无人值守从任务开始后才计时</summary>
+            private readonly uint mStartTick = unchecked((uint)Environment.TickCount);
 
             public void Start()
             {
@@ -50,7 +52,7 @@ namespace ObsaRix.BLL
                 if (escDown && !mEscDown) StopAll();
                 mEscDown = escDown;
                 var info = new LASTINPUTINFO { cbSize = (uint)Marshal.SizeOf<LASTINPUTINFO>() };
-                if (GetLastInputInfo(ref info) && unchecked((uint)Environment.TickCount - info.dwTime) > UnattendedMilliseconds) ScheduleStopAll();
+                if (GetLastInputInfo(ref info) && Math.Min(unchecked((uint)Environment.TickCount - info.dwTime), unchecked((uint)Environment.TickCount - mStartTick)) > UnattendedMilliseconds) ScheduleStopAll();
             }
 
             public void Dispose() => mTimer?.Dispose();
