@@ -239,13 +239,12 @@ public partial class ActionExecutor
             TimeSpan.FromSeconds(Int(p, "DurationSeconds", 5)), token);
 
     /// <summary>
-    /// 播放视频覆盖层：ffmpeg 为 程序目录\Exe\ffmpeg.exe，不存在时取 PATH 中的 ffmpeg
+    /// 播放视频覆盖层（ffmpeg 路径同缩略图：FileUtil.FfmpegPath）
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void PlayVideo(JObject p, CancellationToken token)
     {
-        var ffmpeg = System.IO.Path.Combine(AppContext.BaseDirectory, "Exe", "ffmpeg.exe");
-        FrameStreamWindow.Play(System.IO.File.Exists(ffmpeg) ? ffmpeg : "ffmpeg", Text(p, "VideoPath"), Text(p, "Filter", string.Empty),
+        FrameStreamWindow.Play(ObsaRixWebsite.Utils.FileUtil.FfmpegPath, Text(p, "VideoPath"), Text(p, "Filter", string.Empty),
             Int(p, "Width"), Int(p, "Height"), Int(p, "AnchorX", 0), Int(p, "AnchorY", 0), Text(p, "Background", string.Empty), Int(p, "DurationSeconds", 0), token);
     }
 }
