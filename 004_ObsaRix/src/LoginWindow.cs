@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObsaRix.Utils;
 using ObsaRix.View;
@@ -150,7 +149,7 @@ namespace ObsaRix
             mCodeBtn.IsEnabled = false;
             try
             {
-                var result = await PostAsync("SendSmsCode", new { phone });
+                var result = await mApiHelper.PostAsync<JObject>("SendSmsCode", new { phone });
                 if (result?.Status == ApiStatusCode.Status_Success)
                 {
                     PopupHelper.ShowMessage(mGrid, "验证码已发送", "icon_success.png");
@@ -189,7 +188,7 @@ namespace ObsaRix
             mLoginBtn.IsEnabled = false;
             try
             {
-                var result = await PostAsync("Login", new { phone, code });
+                var result = await mApiHelper.PostAsync<JObject>("Login", new { phone, code });
                 string token = result?.obj?["token"]?.ToString() ?? "";
                 if (result?.Status != ApiStatusCode.Status_Success || token == "")
                 {
@@ -218,16 +217,6 @@ namespace ObsaRix
                 PopupHelper.ShowMessage(mGrid, "网络异常，请稍后再试", "icon_warning.png");
                 mLoginBtn.IsEnabled = true;
             }
-        }
-
-        /// <summary>
-        /// 调用服务端接口；返回正文是 JSON 字符串，其内容才是 JsonDetailResponse
-        /// </summary>
-        private async Task<JsonDetailResponse<JObject>?> PostAsync(string action, object body)
-        {
-            string responseJson = await mApiHelper.PostStringAsync(action, JsonConvert.SerializeObject(body));
-            string jsonString = JsonConvert.DeserializeObject<string>(responseJson) ?? "";
-            return JsonConvert.DeserializeObject<JsonDetailResponse<JObject>>(jsonString);
         }
     }
 }

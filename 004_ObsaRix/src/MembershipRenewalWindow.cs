@@ -1,11 +1,8 @@
 using System.Diagnostics;
 using System.IO;
-using System.Net.Http;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObsaRix.Config;
 using ObsaRix.Utils;
@@ -22,7 +19,7 @@ namespace ObsaRixWebsite.View
     /// </summary>
     public class MembershipRenewalWindow : Window
     {
-        private static readonly HttpClient mHttpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private readonly ApiHelper mApiHelper = new ApiHelper();
         private readonly Grid mGrid = new Grid();
         private readonly string mToken;
         private readonly ComboBox mMonthsBox = new ComboBox { Width = 100, Margin = new Thickness(0, 0, 10, 0) };
@@ -77,7 +74,7 @@ namespace ObsaRixWebsite.View
             {
                 try
                 {
-                    var result = await PostAsync(ApiConfig.Api_SupportContact(), new { Token = mToken });
+                    var result = await mApiHelper.PostUrlAsync<JObject>(ApiConfig.Api_SupportContact(), new { Token = mToken });
                     mContactText.Text = "客服联系方式：" + result?.obj?["contact"];
                 }
                 catch (Exception ex)
@@ -100,7 +97,7 @@ namespace ObsaRixWebsite.View
             try
             {
                 int months = (int)((ComboBoxItem)mMonthsBox.SelectedItem).Tag;
-                var result = await PostAsync(ApiConfig.Api_BuyWPFVip(), new { Token = mToken, months });
+                var result = await mApiHelper.PostUrlAsync<JObject>(ApiConfig.Api_BuyWPFVip(), new { Token = mToken, months });
                 if (result?.Status != ApiStatusCode.Status_Success || result.obj == null)
                 {
                     PopupHelper.ShowMessage(mGrid, string.IsNullOrEmpty(result?.Msg) ? "创建订单失败" : result.Msg, "icon_warning.png");
@@ -129,7 +126,7 @@ namespace ObsaRixWebsite.View
         {
             try
             {
-                var result = await PostAsync(ApiConfig.Api_TransactionDetailManage(), new { Token = mToken, order_no = mOrderNo });
+                var result = await mApiHelper.PostUrlAsync<JObject>(ApiConfig.Api_TransactionDetailManage(), new { Token = mToken, order_no = mOrderNo });
                 if (result?.Status == ApiStatusCode.Status_Success && result.obj?["paid"]?.Type == JTokenType.Boolean && (bool)result.obj["paid"]!)
                 {
                     PopupHelper.ShowMessage(mGrid, "支付成功，会员期限将在稍后更新", "icon_success.png");
@@ -144,18 +141,6 @@ namespace ObsaRixWebsite.View
                 LogUtils.LogInfo("查询会员订单失败，原因：" + ex.ToString(), LogType.LogErr);
                 PopupHelper.ShowMessage(mGrid, "网络异常，请稍后再试", "icon_warning.png");
             }
-        }
-
-        /// <summary>
-        /// POST json 到完整地址；返回正文是 JSON 字符串，其内容才是 JsonDetailResponse
-        /// </summary>
-        private static async Task<JsonDetailResponse<JObject>?> PostAsync(string url, object body)
-        {
-            using var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            using var response = await mHttpClient.PostAsync(url, content);
-            response.EnsureSuccessStatusCode();
-            string jsonString = JsonConvert.DeserializeObject<string>(await response.Content.ReadAsStringAsync()) ?? "";
-            return JsonConvert.DeserializeObject<JsonDetailResponse<JObject>>(jsonString);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using ObsaRix.Model;
 using ObsaRixWebsite.Model;
 using ObsaRixWebsite.Utils;
@@ -21,8 +20,7 @@ namespace ObsaRix.Service
         {
             try
             {
-                string body = await new ApiHelper().PostStringAsync("CheckUpdate", JsonConvert.SerializeObject(new { version = currentVersion.ToString(CultureInfo.InvariantCulture) }));
-                var response = JsonConvert.DeserializeObject<JsonDetailResponse<AppVersionInfo>>(JsonConvert.DeserializeObject<string>(body)!);
+                var response = await new ApiHelper().PostAsync<AppVersionInfo>("CheckUpdate", new { version = currentVersion.ToString(CultureInfo.InvariantCulture) });
                 if (response == null || response.Status != ApiStatusCode.Status_Success || response.obj == null)
                 {
                     return (false, "检查更新失败：" + response?.Msg, null);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using ObsaRixWebsite.BLL;
 using ObsaRixWebsite.DAL;
 using ObsaRixWebsite.Model;
@@ -32,8 +31,7 @@ namespace ObsaRix.Service
                 try
                 {
                     string title = Path.GetFileNameWithoutExtension(file.f_files_name);
-                    string body = await apiHelper.PostStringAsync("FilmInfo", JsonConvert.SerializeObject(new { title }));
-                    var response = JsonConvert.DeserializeObject<JsonDetailResponse<FilmInfo>>(JsonConvert.DeserializeObject<string>(body)!);
+                    var response = await apiHelper.PostAsync<FilmInfo>("FilmInfo", new { title });
                     if (response?.Status == ApiStatusCode.Status_Success && response.obj != null)
                     {
                         var info = response.obj;

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security.Cryptography;
 using System.Threading;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObsaRixWebsite.Model;
 using ObsaRixWebsite.Utils;
@@ -110,8 +109,7 @@ public partial class ActionExecutor
     /// </summary>
     private static IReadOnlyList<AutomationOcrLine> RecognizeCloud(byte[] png, Rectangle screen)
     {
-        var body = new ApiHelper().PostStringAsync("CloudOcr", JsonConvert.SerializeObject(new { image_base64 = Convert.ToBase64String(png) })).GetAwaiter().GetResult();
-        var response = JsonConvert.DeserializeObject<JsonDetailResponse<JArray>>(JsonConvert.DeserializeObject<string>(body) ?? string.Empty);
+        var response = new ApiHelper().PostAsync<JArray>("CloudOcr", new { image_base64 = Convert.ToBase64String(png) }).GetAwaiter().GetResult();
         if (response?.Status != ApiStatusCode.Status_Success || response.obj == null) return Array.Empty<AutomationOcrLine>();
         return response.obj.Select(line => new AutomationOcrLine
         {
