@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using ObsaRixWebsite.BLL;
 using ObsaRixWebsite.DAL;
 using ObsaRixWebsite.Model;
@@ -41,12 +40,7 @@ namespace ObsaRix.Service
         public void LoadWatchFolderList()
         {
             StopAll();
-            string paths = mSystemInfoBLL.GetTop1Model()?.si_paths ?? "";
-            if (paths == "")
-            {
-                return;
-            }
-            foreach (string folder in JsonConvert.DeserializeObject<List<string>>(paths) ?? new List<string>())
+            foreach (string folder in mSystemInfoBLL.GetPaths())
             {
                 if (!Directory.Exists(folder))
                 {

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using ObsaRixWebsite.DAL;
 using ObsaRixWebsite.Model;
 
@@ -83,11 +84,20 @@ namespace ObsaRixWebsite.BLL
         }
 
         /// <summary>
+        /// 取自动入库的监控文件夹（si_paths 为 JSON 路径数组）
+        /// </summary>
+        public List<string> GetPaths()
+        {
+            string paths = GetTop1Model()?.si_paths ?? "";
+            return paths == "" ? new List<string>() : JsonConvert.DeserializeObject<List<string>>(paths) ?? new List<string>();
+        }
+
+        /// <summary>
         /// 保存自动入库的监控文件夹（JSON 路径数组）
         /// </summary>
-        public void SetPaths(string paths)
+        public void SetPaths(List<string> paths)
         {
-            mDataHelper.ExecuteNonQuery("update SystemInfo set si_paths=@p0", paths);
+            mDataHelper.ExecuteNonQuery("update SystemInfo set si_paths=@p0", JsonConvert.SerializeObject(paths));
         }
     }
 }
