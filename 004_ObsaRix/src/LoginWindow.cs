@@ -141,9 +141,8 @@ namespace ObsaRix
         private async void CodeBtn_Click(object sender, RoutedEventArgs e)
         {
             string phone = mPhoneBox.Text.Trim();
-            if (!Regex.IsMatch(phone, @"^1\d{10}$"))
+            if (!CheckPhone(phone))
             {
-                PopupHelper.ShowMessage(mGrid, "请输入正确的11位手机号", "icon_warning.png");
                 return;
             }
             mCodeBtn.IsEnabled = false;
@@ -169,15 +168,27 @@ namespace ObsaRix
         }
 
         /// <summary>
+        /// 手机号须为 1 开头的 11 位数字，否则提示并返回 false
+        /// </summary>
+        private bool CheckPhone(string phone)
+        {
+            if (Regex.IsMatch(phone, @"^1\d{10}$"))
+            {
+                return true;
+            }
+            PopupHelper.ShowMessage(mGrid, "请输入正确的11位手机号", "icon_warning.png");
+            return false;
+        }
+
+        /// <summary>
         /// 登录：保存凭据与管理员，显示主窗口并关闭本窗口
         /// </summary>
         private async void LoginBtn_Click(object sender, RoutedEventArgs e)
         {
             string phone = mPhoneBox.Text.Trim();
             string code = mCodeBox.Text.Trim();
-            if (!Regex.IsMatch(phone, @"^1\d{10}$"))
+            if (!CheckPhone(phone))
             {
-                PopupHelper.ShowMessage(mGrid, "请输入正确的11位手机号", "icon_warning.png");
                 return;
             }
             if (!Regex.IsMatch(code, @"^\d{6}$"))
