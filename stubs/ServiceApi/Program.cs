@@ -1,7 +1,7 @@
 // Stand-in for the vendor's service that ObsaRix talks to (ApiConfig.HostUrl, the voice address of
 // AutomationCommentSpeech). All state is kept in memory. Start:
-//   dotnet run --project stubs/ServiceApi -- --urls "http://127.0.0.1:5180;https://127.0.0.1:5181" --version 3.10
-// --version is the newest version CheckUpdate reports. The https address (ASP.NET Core development
+//   dotnet run --project stubs/ServiceApi -- --urls "http://127.0.0.1:5180;https://127.0.0.1:5181"
+// --version is the newest version CheckUpdate reports (default 3.09, the program's own; 3.10 only to try an update). The https address (ASP.NET Core development
 // certificate) is needed only for the voice download; the voice is read aloud by Windows' own speech
 // synthesizer (System.Speech), so it works on Windows only.
 using System.Collections.Concurrent;
