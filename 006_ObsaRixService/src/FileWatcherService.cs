@@ -23,6 +23,14 @@ namespace ObsaRix.Service
         /// 入库一次处理一个文件
         /// </summary>
         private readonly object mLock = new object();
+        /// <summary>
+        /// 已入库的源文件及其入库时的修改时间：同一文件由文件夹与文件两个事件同时报来时只入库一次
+        /// </summary>
+        private readonly Dictionary<string, DateTime> mImported = new Dictionary<string, DateTime>();
+        /// <summary>
+        /// 浏览器下载中的临时文件扩展名
+        /// </summary>
+        private static readonly string[] DownloadExtensions = { ".crdownload", ".part", ".partial" };
 
         public FileWatcherService()
         {
@@ -48,9 +56,18 @@ namespace ObsaRix.Service
                     continue;
                 }
                 var watcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true };
-                watcher.Created += (s, e) => Task.Run(() => AddFileAsync(folder, e.FullPath));
-                // 浏览器下载先写临时文件，完成后改成正式文件名
-                watcher.Renamed += (s, e) => Task.Run(() => AddFileAsync(folder, e.FullPath));
+                // 移入的文件夹只报文件夹本身：入库其中的全部文件
+                watcher.Created += (s, e) => Task.Run(() => Directory.Exists(e.FullPath)
+                    ? Task.WhenAll(Directory.EnumerateFiles(e.FullPath, "*", SearchOption.AllDirectories).Select(file => AddFileAsync(folder, file)))
+                    : AddFileAsync(folder, e.FullPath));
+                // 浏览器下载先写临时文件，完成后改成正式文件名；其他改名不再入库
+                watcher.Renamed += (s, e) =>
+                {
+                    if (DownloadExtensions.Contains(Path.GetExtension(e.OldFullPath), StringComparer.OrdinalIgnoreCase))
+                    {
+                        Task.Run(() => AddFileAsync(folder, e.FullPath));
+                    }
+                };
                 watcher.EnableRaisingEvents = true;
                 lock (mWatchers)
                 {
@@ -102,6 +119,12 @@ namespace ObsaRix.Service
                 string route = "/" + new DirectoryInfo(folder).Name + "/" + (relDir == "." ? "" : relDir.Replace('\\', '/') + "/");
                 lock (mLock)
                 {
+                    DateTime written = File.GetLastWriteTimeUtc(path);
+                    if (mImported.TryGetValue(path, out var imported) && imported == written)
+                    {
+                        return;
+                    }
+                    mImported[path] = written;
                     mFloderListBLL.AddFolders(route);
                     string targetDir = mUploadsPath + route.Replace('/', Path.DirectorySeparatorChar);
                     Directory.CreateDirectory(targetDir);

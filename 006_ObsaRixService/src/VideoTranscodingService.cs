@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -130,11 +131,19 @@ namespace ObsaRix.Service
                 CreateNoWindow = true,
                 RedirectStandardError = true
             };
-            foreach (var arg in new[] { "-y", "-i", source, "-c:v", "libx264", "-preset", "veryfast", "-pix_fmt", "yuv420p", "-c:a", "aac", "-movflags", "+faststart", target })
+            foreach (var arg in new[] { "-y", "-i", source, "-c:v", "libx264", "-preset", "veryfast", "-pix_fmt", "yuv420p", "-vf", "scale=trunc(iw/2)*2:trunc(ih/2)*2", "-c:a", "aac", "-movflags", "+faststart", target })
             {
                 psi.ArgumentList.Add(arg);
             }
-            using var process = Process.Start(psi)!;
+            using var process = new Process { StartInfo = psi };
+            try
+            {
+                process.Start();
+            }
+            catch (Win32Exception ex)
+            {
+                return "ffmpeg 无法启动：" + ex.Message;
+            }
             mProcess = process;
             if (mCancelled)
             {

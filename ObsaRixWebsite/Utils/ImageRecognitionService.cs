@@ -32,7 +32,7 @@ namespace ObsaRixWebsite.Utils
         }
 
         /// <summary>
-        /// 给没有标签的图片打标签（没有模型文件时只记日志）
+        /// 给没有标签的图片打标签（没有模型文件或模型无法加载时只记日志）
         /// </summary>
         public async Task SetWaitSetTagsPicAsync()
         {
@@ -44,7 +44,11 @@ namespace ObsaRixWebsite.Utils
             await Task.Run(() =>
             {
                 string[] labels = File.ReadAllLines(LabelsPath);
-                using var session = new InferenceSession(ModelPath);
+                using var session = LoadSession();
+                if (session == null)
+                {
+                    return;
+                }
                 string inputName = session.InputMetadata.Keys.First();
                 foreach (var file in mFileBLL.GetNoTagsPics())
                 {
@@ -79,6 +83,22 @@ namespace ObsaRixWebsite.Utils
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// 加载模型；ONNX 运行库无法加载（如缺少 VC++ 运行库）或模型文件损坏时记日志并返回 null
+        /// </summary>
+        private static InferenceSession? LoadSession()
+        {
+            try
+            {
+                return new InferenceSession(ModelPath);
+            }
+            catch (Exception ex)
+            {
+                LogUtils.LogInfo("图片标签模型无法加载，跳过图片打标签：" + ex.Message, LogType.LogErr);
+                return null;
+            }
         }
     }
 }

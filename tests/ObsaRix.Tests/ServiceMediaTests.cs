@@ -32,7 +32,7 @@ public class ServiceMediaTests
     internal static void MakeClip(string path, int seconds, string size)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        using var p = Process.Start("ffmpeg", $"-v error -y -f lavfi -i testsrc2=duration={seconds}:size={size}:rate=25 -c:v mpeg4 -q:v 10 \"{path}\"")!;
+        using var p = Process.Start("ffmpeg", $"-v error -y -f lavfi -i testsrc=duration={seconds}:size={size}:rate=25 -c:v mpeg4 -q:v 10 \"{path}\"")!;
         p.WaitForExit();
         Assert.Equal(0, p.ExitCode);
     }
@@ -49,10 +49,10 @@ public class ServiceMediaTests
     }
 
     [Fact]
-    public async Task Flagged_video_is_converted_to_mp4_and_unflagged()
+    public async Task Flagged_video_of_odd_size_is_converted_to_mp4_and_unflagged()
     {
         var (dir, db) = NewWebsite();
-        long id = AddWaitingVideo(dir, db, 1, "160x120");
+        long id = AddWaitingVideo(dir, db, 1, "161x121");
         var reports = new List<double>();
 
         await new VideoTranscodingService(dir).GetWaitConvertVideoAsync((progress, message) => reports.Add(progress));
@@ -81,6 +81,50 @@ public class ServiceMediaTests
         Assert.Empty(Directory.GetFiles(Path.Combine(dir, "wwwroot", "uploads", "ConvertVideo")));
         Assert.Equal(1L, db.ExecuteScalar("select si_wait_convert_video from SystemInfo"));
         Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public async Task A_video_is_unflagged_as_failed_when_ffmpeg_cannot_start()
+    {
+        var (dir, db) = NewWebsite();
+        long id = AddWaitingVideo(dir, db, 1, "160x120");
+        // 程序目录 Exe\ffmpeg.exe 优先于 PATH：放一个不可执行的文件
+        string exe = Path.Combine(AppContext.BaseDirectory, "Exe", "ffmpeg.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(exe)!);
+        File.WriteAllText(exe, "not a program");
+        try
+        {
+            await new VideoTranscodingService(dir).GetWaitConvertVideoAsync((progress, message) => { });
+        }
+        finally
+        {
+            File.Delete(exe);
+        }
+
+        var file = db.Query<FileModel>("select * from File where f_id=@p0", id).Single();
+        Assert.Equal("", file.f_mp4_file);
+        Assert.Equal("0", file.f_conver_to_mp4);
+        Assert.Equal(0L, db.ExecuteScalar("select si_wait_convert_video from SystemInfo"));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public async Task A_tag_model_that_cannot_load_is_skipped_without_stopping_the_media_pass()
+    {
+        var (dir, _) = NewWebsite();
+        string model = Path.Combine(AppContext.BaseDirectory, "Model");
+        Directory.CreateDirectory(model);
+        File.WriteAllText(Path.Combine(model, "image_tags.onnx"), "damaged");
+        File.WriteAllText(Path.Combine(model, "image_tags.txt"), "cat");
+        try
+        {
+            await new ImageRecognitionService(dir).SetWaitSetTagsPicAsync();
+        }
+        finally
+        {
+            Directory.Delete(model, true);
+            Directory.Delete(dir, true);
+        }
     }
 
     [Fact]

@@ -9,10 +9,11 @@ namespace ObsaRix.Tests;
 
 public class ServiceTests
 {
-    [Fact]
-    public async Task A_file_dropped_in_a_watched_folder_is_copied_into_uploads_and_recorded()
+    /// <summary>
+    /// 监控一个新建的临时文件夹（FileWatcherService 使用程序目录下的 Website\ObsaRix.db）
+    /// </summary>
+    private static (string site, DataHelper20251029 db, string name, string watched, FileWatcherService service) StartWatching()
     {
-        // FileWatcherService 使用程序目录下的 Website\ObsaRix.db
         var (site, db) = ServiceMediaTests.NewWebsite(Path.Combine(AppContext.BaseDirectory, "Website"));
         string name = "watch" + Guid.NewGuid().ToString("N")[..8];
         string watched = Path.Combine(Path.GetTempPath(), name);
@@ -24,21 +25,66 @@ public class ServiceTests
         db.ExecuteNonQuery("update SystemInfo set si_paths=@p0,si_wait_get_thumbnail=0", JsonConvert.SerializeObject(new[] { watched }));
         var service = new FileWatcherService();
         service.LoadWatchFolderList();
+        return (site, db, name, watched, service);
+    }
+
+    /// <summary>
+    /// 等到某个文件夹下有入库记录（最多 10 秒）
+    /// </summary>
+    private static async Task<List<FileModel>> WaitForFiles(DataHelper20251029 db, string route)
+    {
+        for (int i = 0; i < 100 && db.Query<FileModel>("select * from File where f_route=@p0", route).Count == 0; i++)
+        {
+            await Task.Delay(100);
+        }
+        return db.Query<FileModel>("select * from File where f_route=@p0", route);
+    }
+
+    [Fact]
+    public async Task A_file_dropped_in_a_watched_folder_is_copied_into_uploads_and_recorded()
+    {
+        var (site, db, name, watched, service) = StartWatching();
         try
         {
             File.WriteAllText(Path.Combine(watched, "sub", "note.txt"), "hello");
             string route = $"/{name}/sub/";
-            for (int i = 0; i < 100 && db.Query<FileModel>("select * from File where f_route=@p0", route).Count == 0; i++)
-            {
-                await Task.Delay(100);
-            }
-            var file = db.Query<FileModel>("select * from File where f_route=@p0", route).Single();
+            var file = (await WaitForFiles(db, route)).Single();
             Assert.Equal("note.txt", file.f_files_name);
             Assert.Equal("", file.f_files_img);
             Assert.Equal("hello", File.ReadAllText(Path.Combine(site, "wwwroot", "uploads", name, "sub", file.f_files_rel_name)));
             var parentId = db.ExecuteScalar("select fl_id from FloderList where fl_path=@p0", $"/{name}/");
             Assert.Equal(parentId?.ToString(), db.ExecuteScalar("select fl_preId from FloderList where fl_path=@p0", route)?.ToString());
             Assert.Equal(1L, db.ExecuteScalar("select si_wait_get_thumbnail from SystemInfo"));
+        }
+        finally
+        {
+            service.StopAll();
+        }
+    }
+
+    [Fact]
+    public async Task A_folder_moved_in_is_imported_and_only_a_finished_download_is_taken_on_rename()
+    {
+        var (_, db, name, watched, service) = StartWatching();
+        try
+        {
+            string outside = Path.Combine(Path.GetTempPath(), "album" + Guid.NewGuid().ToString("N")[..8]);
+            Directory.CreateDirectory(Path.Combine(outside, "deep"));
+            File.WriteAllText(Path.Combine(outside, "deep", "a.txt"), "a");
+            Directory.Move(outside, Path.Combine(watched, "album"));
+            Assert.Equal("a.txt", (await WaitForFiles(db, $"/{name}/album/deep/")).Single().f_files_name);
+
+            File.Move(Path.Combine(watched, "album", "deep", "a.txt"), Path.Combine(watched, "album", "deep", "renamed.txt"));
+            // 下载中的临时文件一直被浏览器打开着，下载完成才改成正式文件名
+            string download = Path.Combine(watched, "sub", "b.jpg.crdownload");
+            using (var stream = new FileStream(download, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            {
+                stream.WriteByte(1);
+                await Task.Delay(300);
+                File.Move(download, Path.Combine(watched, "sub", "b.jpg"));
+            }
+            Assert.Equal("b.jpg", (await WaitForFiles(db, $"/{name}/sub/")).Single().f_files_name);
+            Assert.Equal("a.txt", (await WaitForFiles(db, $"/{name}/album/deep/")).Single().f_files_name);
         }
         finally
         {
