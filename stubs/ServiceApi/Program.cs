@@ -54,16 +54,6 @@ app.MapPost("/Api/IndexApi/getVoiceSources", async (HttpRequest request, IServer
     });
 });
 app.MapGet("/voice/{file}", (string file) => voices.TryGetValue(file, out var wav) ? Results.Bytes(wav, "audio/wav") : Results.NotFound());
-app.MapPost("/Api/TestPayOrder", async (HttpRequest request) =>
-{
-    string orderNo = Str(await ReadBody(request), "order_no");
-    if (!paidOrders.ContainsKey(orderNo))
-    {
-        return Results.NotFound();
-    }
-    paidOrders[orderNo] = true;
-    return Results.Ok();
-});
 
 app.MapPost("/Api/{action}", async (string action, HttpRequest request) =>
 {
