@@ -172,7 +172,17 @@ namespace ObsaRix
             controllerBarPanel.Children.Add(exitPanel);
 
             //最小化
-            Button minimizeBtn = new() { Content = "—", FontSize = 12, Margin = new Thickness(10, 0, 0, 0), Background = Brushes.Transparent, BorderThickness = new Thickness(0), Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999), Cursor = Cursors.Hand, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            Button minimizeBtn = new()
+            {
+                Content = "—",
+                FontSize = 12,
+                Margin = new Thickness(10, 0, 0, 0),
+                Background = Brushes.Transparent,
+                BorderThickness = new Thickness(0),
+                Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999),
+                Cursor = Cursors.Hand,
+                VerticalAlignment = System.Windows.VerticalAlignment.Center
+            };
             minimizeBtn.Click += MinimizeBtn_Click;
             controllerBarPanel.Children.Add(minimizeBtn);
 

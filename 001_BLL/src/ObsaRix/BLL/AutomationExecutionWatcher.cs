@@ -35,27 +35,27 @@ namespace ObsaRix.BLL
         {
             /// <summary>无人值守判定时长（毫秒）</summary>
             private const uint UnattendedMilliseconds = 30 * 60 * 1000;
-            private Timer? mTimer;
-            private bool mEscDown;
+            private Timer? timer;
+            private bool escDownBefore;
             /// <summary>看守启动时刻：无人值守从任务开始后才计时</summary>
-            private readonly uint mStartTick = unchecked((uint)Environment.TickCount);
+            private readonly uint startTick = unchecked((uint)Environment.TickCount);
 
             public void Start()
             {
                 // 按键与输入状态只在 Windows 上可读
-                if (OperatingSystem.IsWindows()) mTimer = new Timer(_ => Check(), null, 100, 100);
+                if (OperatingSystem.IsWindows()) timer = new Timer(_ => Check(), null, 100, 100);
             }
 
             private void Check()
             {
                 var escDown = (GetAsyncKeyState(0x1B) & 0x8000) != 0;
-                if (escDown && !mEscDown) StopAll();
-                mEscDown = escDown;
+                if (escDown && !escDownBefore) StopAll();
+                escDownBefore = escDown;
                 var info = new LASTINPUTINFO { cbSize = (uint)Marshal.SizeOf<LASTINPUTINFO>() };
-                if (GetLastInputInfo(ref info) && Math.Min(unchecked((uint)Environment.TickCount - info.dwTime), unchecked((uint)Environment.TickCount - mStartTick)) > UnattendedMilliseconds) ScheduleStopAll();
+                if (GetLastInputInfo(ref info) && Math.Min(unchecked((uint)Environment.TickCount - info.dwTime), unchecked((uint)Environment.TickCount - startTick)) > UnattendedMilliseconds) ScheduleStopAll();
             }
 
-            public void Dispose() => mTimer?.Dispose();
+            public void Dispose() => timer?.Dispose();
 
             [StructLayout(LayoutKind.Sequential)]
             private struct LASTINPUTINFO { public uint cbSize; public uint dwTime; }
