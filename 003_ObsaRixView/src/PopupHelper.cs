@@ -173,8 +173,8 @@ namespace ObsaRix.View
                     IsHitTestVisible = false
                 };
                 // 让Canvas的行列跨度和Grid的定义一致,以免跨行/列时看不全
-                Grid.SetRowSpan(canvas, parentGrid.RowDefinitions.Count);
-                Grid.SetColumnSpan(canvas, parentGrid.ColumnDefinitions.Count);
+                Grid.SetRowSpan(canvas, Math.Max(1, parentGrid.RowDefinitions.Count));
+                Grid.SetColumnSpan(canvas, Math.Max(1, parentGrid.ColumnDefinitions.Count));
 
                 // 设置Z-Index确保弹窗最高
                 Panel.SetZIndex(canvas, 999); 

@@ -312,6 +312,7 @@ namespace ObsaRix
 
             // The timer is one-shot. It collapses the log panel 60 seconds after this build and
             // then stops itself. It is not tied to when the panel was shown.
+            _logHideTimer?.Stop();
             _logHideTimer = new System.Windows.Threading.DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(60)

@@ -48,7 +48,7 @@ namespace ObsaRix
             // The version is read as a double so the upgrade thresholds can be compared as
             // numbers. For example, with "2.46", every block gated on <= 2.46 or a higher bound
             // runs.
-            double currentVersion = double.Parse(ConfigurationManager.AppSettings["Version"].ToString());
+            double currentVersion = double.Parse(ConfigurationManager.AppSettings["Version"].ToString(), CultureInfo.InvariantCulture);
             LogUtils.LogInfo("1 开始检查更新", LogType.UpdateInfo);
             if (IsPageLoaded)
             {

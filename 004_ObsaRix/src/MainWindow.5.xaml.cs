@@ -400,7 +400,7 @@ namespace ObsaRix
                     if (ModelReturnJobs.Status == ApiStatusCode.Status_Success && jobData.TypeDataArr != null)
                     {
                         //增加日志
-                        sb.Append("\r\n2.2 职业下有网站 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(typeDataArr));
+                        sb.Append("\r\n2.2 职业下有网站 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(jobData.TypeDataArr));
                         foreach (var item in jobData.TypeDataArr)
                         {
                             // 2. 插入分类
@@ -522,7 +522,7 @@ namespace ObsaRix
                 }
 
                 var mSystemInfoModel = new SystemInfoModel();
-                mSystemInfoModel.si_version = AppVersion.ToString();
+                mSystemInfoModel.si_version = AppVersion.ToString(CultureInfo.InvariantCulture);
                 mSystemInfoModel.si_windows_version = windows_info;
                 mSystemInfoModel.si_windows_memory = memory;
                 mSystemInfoModel.si_windows_cpu_info = cpu;
@@ -584,10 +584,7 @@ namespace ObsaRix
                     }
                     else
                     {
-                        // si_version is parsed with the current culture. A stored "1.5" could fail
-                        // or be misread under a culture that uses a comma as the decimal
-                        // separator.
-                        UserNowVersion = double.Parse(mRow.si_version);
+                        UserNowVersion = double.Parse(mRow.si_version, CultureInfo.InvariantCulture);
                     }
                     LogUtils.LogInfo("16 用户当前版本号  " + UserNowVersion.ToString(), LogType.UpdateInfo);
                 }
@@ -855,7 +852,7 @@ namespace ObsaRix
                     Arguments = "/s /t 180", // 180秒后关机
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
-                var process = new Process { StartInfo = psi };
+                using var process = new Process { StartInfo = psi };
                 process.Start();
             }
             catch (Exception ex)

@@ -840,7 +840,7 @@ namespace ObsaRix
             MyHomeBackupCompeletePath = WebSitePath + "\\MyHomeBackupCompelete.txt";
             // 取出版本号
 
-            AppVersion = double.Parse(System.Configuration.ConfigurationManager.AppSettings["Version"]!.ToString());
+            AppVersion = double.Parse(System.Configuration.ConfigurationManager.AppSettings["Version"]!.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
             // One helper built on DbPath is shared by every BLL and DAL object below, so they all
             // work on the same database file.

@@ -397,14 +397,15 @@ namespace ObsaRix.Service
                     FileName = exePath,
                     WorkingDirectory = workingDir,
                     UseShellExecute = false,
-                    RedirectStandardError = true,
+                    RedirectStandardError = false,
                     Arguments = UpdaterAgr,
-                    RedirectStandardOutput = true,
+                    RedirectStandardOutput = false,
                     WindowStyle = ProcessWindowStyle.Normal
                 };
-                // The Process object is dropped at once; the site is found later only by its port
+                // The Process object is released at once; the site is found later only by its port
                 // or by its process name.
-                new Process { StartInfo = startInfo }.Start();
+                using var process = new Process { StartInfo = startInfo };
+                process.Start();
                 return true;
             }
             catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 5)

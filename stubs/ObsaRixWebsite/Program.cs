@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using Microsoft.Data.Sqlite;
 
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-// 程序以重定向且不读取的标准输出启动本站：只写警告，免得输出管道写满后请求被阻塞
+// 只输出警告及以上的日志，控制台保持安静
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 string dbPath = Path.Combine(AppContext.BaseDirectory, "ObsaRix.db");

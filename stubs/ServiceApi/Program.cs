@@ -38,8 +38,7 @@ app.MapPost("/Api/IndexApi/getVoiceSources", async (HttpRequest request, IServer
     byte[] wav;
     try
     {
-        // AutomationCommentSpeech 把要朗读的文本放在 speaker 字段
-        wav = Speak(Str(await ReadBody(request), "speaker"));
+        wav = Speak(Str(await ReadBody(request), "text"));
     }
     catch (PlatformNotSupportedException)
     {

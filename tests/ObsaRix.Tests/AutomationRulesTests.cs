@@ -79,13 +79,21 @@ public class AutomationRulesTests
 
     sealed class FakeVoiceService(byte[] audio, string sha256) : HttpMessageHandler
     {
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            => Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
+        public string? Body;
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (request.Method == HttpMethod.Post)
+            {
+                Body = await request.Content!.ReadAsStringAsync(cancellationToken);
+            }
+            return new HttpResponseMessage(HttpStatusCode.OK)
             {
                 Content = request.Method == HttpMethod.Post
                     ? new StringContent(JsonConvert.SerializeObject(new { status_code = ApiStatusCode.Status_Success, data = new { source_url = "https://localhost/voice/a.mp3", complementary_size = audio.Length.ToString(), complementary_sha256 = sha256 } }))
                     : new ByteArrayContent(audio)
-            });
+            };
+        }
     }
 
     [Fact]
@@ -93,9 +101,12 @@ public class AutomationRulesTests
     {
         byte[] audio = [9, 8, 7, 6];
         var output = Path.Combine(Directory.CreateTempSubdirectory().FullName, "voice.mp3");
-        using var good = new HttpClient(new FakeVoiceService(audio, Convert.ToHexString(SHA256.HashData(audio))));
+        var service = new FakeVoiceService(audio, Convert.ToHexString(SHA256.HashData(audio)));
+        using var good = new HttpClient(service);
         await AutomationCommentSpeech.RequestSpeechAudioAsync(good, "你好", AutomationCommentSpeech.DefaultSpeaker, "token", output, CancellationToken.None);
         Assert.Equal(audio, File.ReadAllBytes(output));
+        var sent = Newtonsoft.Json.Linq.JObject.Parse(service.Body!);
+        Assert.Equal(("你好", AutomationCommentSpeech.DefaultSpeaker, "token"), ((string)sent["text"]!, (string)sent["speaker"]!, (string)sent["ui_token"]!));
 
         File.Delete(output);
         using var bad = new HttpClient(new FakeVoiceService(audio, new string('0', 64)));

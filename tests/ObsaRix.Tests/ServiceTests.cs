@@ -145,7 +145,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void Website_manager_writes_its_port_into_appsettings()
+    public void Website_manager_writes_its_port_into_appsettings_and_starts_a_site_that_keeps_writing_output()
     {
         string site = NewWebsiteWithSettings();
         var manager = new WebsiteProcessManager(Path.Combine(site, "ObsaRix.db"), site, 5299);
@@ -153,6 +153,17 @@ public class ServiceTests
         Assert.Equal(5299, manager.GetWebSitePort());
         Assert.Contains("http://0.0.0.0:5299", File.ReadAllText(site + "\\appsettings.json"));
         Assert.Equal("http://127.0.0.1:5299", manager.WebsiteUrl);
+
+        // 站点写满一个管道缓冲区（64 KB）的输出后仍要继续运行
+        string exe = Path.Combine(site, "site.sh"), done = Path.Combine(site, "done");
+        File.WriteAllText(exe, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' '\\n'\ntouch \"$1\"\n");
+        File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Assert.True(manager.TryStartProcessNormal(exe, site, done, out _));
+        for (int i = 0; i < 50 && !File.Exists(done); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.True(File.Exists(done));
     }
 
     [Fact]

@@ -171,8 +171,9 @@ namespace ObsaRix.BLL
         {
             var request = new JObject {
                 ["version"] = Guid.NewGuid().ToString(),
-                ["speaker"] = text,
-                ["ui_token"] = voice,
+                ["text"] = text,
+                ["speaker"] = voice,
+                ["ui_token"] = token,
                 ["scene"] = "py_comment"
             };
             using var httpRequest = new HttpRequestMessage(HttpMethod.Post, (Environment.GetEnvironmentVariable("OBSARIX_API_HOST") ?? "https://apps.voice-api.example") + "/Api/IndexApi/getVoiceSources");

@@ -52,7 +52,7 @@ namespace ObsaRix.BLL
                 catch (ObjectDisposedException) {/* 上下文随任务执行结束而释放，属于正常并发竞态。*/}
                 catch (AggregateException exception)
                 {
-                    Trace.TraceError("外部执行的热键中止操作存在未预期异常。", exception);
+                    Trace.TraceError("外部执行的热键中止操作存在未预期异常：{0}", exception);
                     stopped++;
                 }
             }

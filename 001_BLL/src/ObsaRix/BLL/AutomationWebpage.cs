@@ -138,7 +138,7 @@ public static partial class AutomationWebpage
     public static void ValidatePageElement(AutomationWindowElementSelector selector)
     {
         if (!selector.Path.Any(IsMainWindowAncestor) ||
-            selector.Path[^1].ControlTypeId == ControlType.Document.Id)
+            selector.Path[^1].ControlTypeId != ControlType.Document.Id)
         {
             throw new InvalidOperationException("readyElement must select a browser Document element in Intermediate D3D Window below a MainWindow ancestor; run tool 1 for the selected node's descriptor.");
         }
