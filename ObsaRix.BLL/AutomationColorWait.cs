@@ -124,7 +124,7 @@ public static class AutomationColorWait {
 }
 
 public sealed class AutomationCommentPlaybackSession {
-	private readonly System.Collections.Generic.HashSet<int> _playedStepIndexes = new();
+	private readonly HashSet<int> _playedStepIndexes = new();
 
 	public void PlayOnce(int stepIndex, Action play) {
 		if (_playedStepIndexes.Contains(stepIndex))

@@ -136,8 +136,6 @@ public static class AutomationOcrTextMatcher
             var row = rows.FirstOrDefault(items =>
             {
                 var minimumPositionTop = items.Min(item => item.Top);
-                var maximumPositionTop = items.Max(item => item.Top);
-                var minimumPositionBottom = items.Min(item => item.Bottom);
                 var maximumPositionBottom = items.Max(item => item.Bottom);
                 var minimumHeight = items.Min(item => item.Height);
                 var maximumHeight = items.Max(item => item.Height);

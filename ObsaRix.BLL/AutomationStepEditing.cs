@@ -76,14 +76,14 @@ public static class AutomationStepEditing
             }
         }
 
-        var array = new JArray();
+        var copiedSteps = new JArray();
         foreach (var step in indices.Select(index => steps[index]))
         {
             ValidateStepType(step.as_type);
-            array.Add(new JObject { ["type"] = step.as_type, ["params"] = step.as_user_params ?? string.Empty });
+            copiedSteps.Add(new JObject { ["type"] = step.as_type, ["params"] = step.as_user_params ?? string.Empty });
         }
 
-        var json = new JObject { ["format"] = MagicCode.AutomationStepClipboardFormat, ["version"] = 1, ["steps"] = array }
+        var json = new JObject { ["format"] = MagicCode.AutomationStepClipboardFormat, ["version"] = 1, ["steps"] = copiedSteps }
             .ToString(Formatting.None);
         // The same limit is enforced by ReadFromJson, so anything copied fits when pasted back.
         if (json.Length > MaxClipboardCharacters)

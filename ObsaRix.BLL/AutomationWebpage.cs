@@ -49,12 +49,12 @@ public static partial class AutomationWebpage
 
             using var doc = JsonDocument.Parse(json);
             var root = doc.RootElement;
-            if (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("url", out var u) || u.ValueKind != JsonValueKind.String)
+            if (root.ValueKind != JsonValueKind.Object || !root.TryGetProperty("url", out var urlElement) || urlElement.ValueKind != JsonValueKind.String)
             {
                 throw new InvalidOperationException("Parameter 'url' is required.");
             }
 
-            var raw = u.GetString()!.Trim();
+            var raw = urlElement.GetString()!.Trim();
             // Control characters and backslashes are refused here rather than passed to Uri, which
             // would rewrite backslashes as slashes.
             if (raw.Length == 0 || raw.Any(char.IsControl) || raw.Contains('\\'))
@@ -75,14 +75,14 @@ public static partial class AutomationWebpage
             }
 
             var waitForElement = false;
-            if (root.TryGetProperty("waitForElement", out var e))
+            if (root.TryGetProperty("waitForElement", out var waitElement))
             {
-                if (e.ValueKind is not (JsonValueKind.True or JsonValueKind.False))
+                if (waitElement.ValueKind is not (JsonValueKind.True or JsonValueKind.False))
                 {
                     throw new InvalidOperationException("waitForElement must be boolean.");
                 }
 
-                waitForElement = e.GetBoolean();
+                waitForElement = waitElement.GetBoolean();
             }
 
             var timeout = 30;
@@ -91,13 +91,13 @@ public static partial class AutomationWebpage
             // otherwise.
             if (waitForElement)
             {
-                if (root.TryGetProperty("timeoutSeconds", out var t))
+                if (root.TryGetProperty("timeoutSeconds", out var timeoutElement))
                 {
                     // Accepts a JSON integer or an integer string such as "45"; 2.5 or "abc"
                     // fails. When absent, the default of 30 stays.
-                    var valid = t.ValueKind == JsonValueKind.Number
-                        ? t.TryGetInt32(out timeout)
-                        : t.ValueKind == JsonValueKind.String && int.TryParse(t.GetString(), out timeout);
+                    var valid = timeoutElement.ValueKind == JsonValueKind.Number
+                        ? timeoutElement.TryGetInt32(out timeout)
+                        : timeoutElement.ValueKind == JsonValueKind.String && int.TryParse(timeoutElement.GetString(), out timeout);
                     if (!valid)
                     {
                         throw new InvalidOperationException("timeoutSeconds must be an integer between 1 and 3600.");

@@ -23,14 +23,14 @@ internal static partial class DownloadCache
     {
         // If cancelled while waiting, this throws before the try, so there is no Release for a
         // slot that was never taken.
-        await gate.WaitAsync(token).ConfigureAwait(continueOnCapturedContext: false);
+        await gate.WaitAsync(token).ConfigureAwait(false);
         try
         {
             Directory.CreateDirectory(cacheDirectory);
             string cachedPath = Path.Combine(cacheDirectory, BuildCacheKey(fileName, nameSuffix) + EncodedStrings.Decode(-107435696L));
             string hashPath = cachedPath + EncodedStrings.Decode(-107435739L);
             // A cached file that matches its stored hash is returned without downloading.
-            if (await VerifyHashAsync(cachedPath, hashPath, token).ConfigureAwait(continueOnCapturedContext: false))
+            if (await VerifyHashAsync(cachedPath, hashPath, token).ConfigureAwait(false))
             {
                 return cachedPath;
             }
@@ -42,7 +42,7 @@ internal static partial class DownloadCache
             string tempHashPath = tempPath + EncodedStrings.Decode(-107435739L);
             try
             {
-                await downloader(tempPath, token).ConfigureAwait(continueOnCapturedContext: false);
+                await downloader(tempPath, token).ConfigureAwait(false);
                 // This covers a downloader that returns normally after cancellation.
                 token.ThrowIfCancellationRequested();
                 FileInfo fileInfo = new FileInfo(tempPath);
@@ -56,13 +56,13 @@ internal static partial class DownloadCache
                 string hash;
                 await using (FileStream stream = File.OpenRead(tempPath))
                 {
-                    byte[] hashBytes = await SHA256.HashDataAsync(stream, token).ConfigureAwait(continueOnCapturedContext: false);
+                    byte[] hashBytes = await SHA256.HashDataAsync(stream, token).ConfigureAwait(false);
                     hash = Convert.ToHexString(hashBytes);
                 }
 
                 // The data moves before its hash. If the second move never happens, the new data
                 // sits beside an old or missing hash, fails verification, and is downloaded again.
-                await File.WriteAllTextAsync(tempHashPath, hash, token).ConfigureAwait(continueOnCapturedContext: false);
+                await File.WriteAllTextAsync(tempHashPath, hash, token).ConfigureAwait(false);
                 File.Move(tempPath, cachedPath, overwrite: true);
                 File.Move(tempHashPath, hashPath, overwrite: true);
                 return cachedPath;
@@ -107,13 +107,13 @@ internal static partial class DownloadCache
                 return false;
             }
 
-            string text = await File.ReadAllTextAsync(hashFilePath, token).ConfigureAwait(continueOnCapturedContext: false);
+            string hashFileText = await File.ReadAllTextAsync(hashFilePath, token).ConfigureAwait(false);
             await using (FileStream stream = File.OpenRead(filePath))
             {
                 // Trim tolerates a trailing newline, and the ignore-case comparison accepts hex
                 // written in either case.
-                string savedHash = text.Trim();
-                byte[] hashBytes = await SHA256.HashDataAsync(stream, token).ConfigureAwait(continueOnCapturedContext: false);
+                string savedHash = hashFileText.Trim();
+                byte[] hashBytes = await SHA256.HashDataAsync(stream, token).ConfigureAwait(false);
                 return string.Equals(savedHash, Convert.ToHexString(hashBytes), StringComparison.OrdinalIgnoreCase);
             }
         }

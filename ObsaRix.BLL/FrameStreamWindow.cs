@@ -12,7 +12,7 @@ using System.Threading;
 /// 继承自Window，读取外部进程输出的BGRA像素帧并显示
 /// 支持透明背景或黑色背景的显示模式
 /// </summary>
-internal sealed partial class FrameStreamWindow : global::System.Windows.Window
+internal sealed partial class FrameStreamWindow : Window
 {
     /// <summary>
     /// 覆盖窗口辅助实例
@@ -83,11 +83,11 @@ internal sealed partial class FrameStreamWindow : global::System.Windows.Window
     /// <summary>
     /// 播放过程中发生的异常
     /// </summary>
-    private global::System.Exception failure;
+    private Exception failure;
 
     public FrameStreamWindow(string toolPath, string sourcePath, string filterArgs, int width, int height, int anchorX, int anchorY, string backgroundMode, int duration)
     {
-        cancellation = new global::System.Threading.CancellationTokenSource();
+        cancellation = new CancellationTokenSource();
         this.toolPath = toolPath;
         this.sourcePath = sourcePath;
         this.filterArgs = filterArgs;
@@ -102,28 +102,28 @@ internal sealed partial class FrameStreamWindow : global::System.Windows.Window
         renderHeight = renderSize.Height;
         // Bgra32 is 4 bytes per pixel, matching the frame layout read from the process. A
         // 1920×1080 frame is therefore 8,294,400 bytes.
-        frameBitmap = new WriteableBitmap(renderWidth, renderHeight, 96D, 96D, System.Windows.Media.PixelFormats.Bgra32, null);
-        base.Title = EncodedStrings.Decode(-107427488L);
+        frameBitmap = new WriteableBitmap(renderWidth, renderHeight, 96D, 96D, PixelFormats.Bgra32, null);
+        Title = EncodedStrings.Decode(-107427488L);
         DpiScale dpi = VisualTreeHelper.GetDpi(this);
         // Requested sizes are device pixels. Dividing by the DPI scale gives WPF units.
-        base.Width = WindowOverlay.ConvertMatchFromPixels(width, dpi.DpiScaleX);
-        base.Height = WindowOverlay.ConvertMatchFromPixels(height, dpi.DpiScaleY);
-        base.SizeToContent = global::System.Windows.SizeToContent.Manual;
-        base.WindowState = global::System.Windows.WindowState.Normal;
+        Width = WindowOverlay.ConvertFromPixels(width, dpi.DpiScaleX);
+        Height = WindowOverlay.ConvertFromPixels(height, dpi.DpiScaleY);
+        SizeToContent = SizeToContent.Manual;
+        WindowState = WindowState.Normal;
         overlay = new WindowOverlay(this, anchorX, anchorY, width, height);
-        base.WindowStartupLocation = global::System.Windows.WindowStartupLocation.Manual;
-        base.WindowStyle = global::System.Windows.WindowStyle.None;
-        base.ResizeMode = global::System.Windows.ResizeMode.NoResize;
+        WindowStartupLocation = WindowStartupLocation.Manual;
+        WindowStyle = WindowStyle.None;
+        ResizeMode = ResizeMode.NoResize;
         // WPF only permits AllowsTransparency with WindowStyle.None, so the style must be set
         // first or this line throws.
-        base.AllowsTransparency = true;
-        base.Background = this.backgroundMode == null ? global::System.Windows.Media.Brushes.Black : global::System.Windows.Media.Brushes.Transparent;
-        base.Topmost = true;
-        base.ShowInTaskbar = false;
-        base.Content = BuildContent();
-        base.Loaded += this.OnLoaded;
-        base.Closed += this.OnClosed;
-        base.PreviewKeyDown += this.OnPreviewKeyDown;
+        AllowsTransparency = true;
+        Background = this.backgroundMode == null ? Brushes.Black : Brushes.Transparent;
+        Topmost = true;
+        ShowInTaskbar = false;
+        Content = BuildContent();
+        Loaded += OnLoaded;
+        Closed += OnClosed;
+        PreviewKeyDown += OnPreviewKeyDown;
     }
 
     /// <summary>
@@ -133,21 +133,21 @@ internal sealed partial class FrameStreamWindow : global::System.Windows.Window
     {
         try
         {
-            overlay.ConfigureMainWindow();
+            overlay.PlaceWindow();
             await CaptureProcessAsync(cancellation.Token);
             completed = true;
         }
-        catch (global::System.OperationCanceledException) when (cancellation.IsCancellationRequested)
+        catch (OperationCanceledException) when (cancellation.IsCancellationRequested)
         {
             // Only this window's own cancellation reaches this handler; other cancellations fall
             // to the general handler. It is recorded as a failure unless playback already finished
             // or an earlier error was kept.
             if (!completed && failure == null)
             {
-                failure = new global::System.OperationCanceledException(EncodedStrings.Decode(-107427346L));
+                failure = new OperationCanceledException(EncodedStrings.Decode(-107427346L));
             }
         }
-        catch (global::System.Exception ex)
+        catch (Exception ex)
         {
             failure = ex;
         }
@@ -181,17 +181,17 @@ internal sealed partial class FrameStreamWindow : global::System.Windows.Window
         while (await ReadExactlyAsync(frameProcess.StandardOutput.BaseStream, frame, token))
         {
             // The stride is one row of 4-byte pixels.
-            frameBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, renderWidth, renderHeight), frame, renderWidth * 4, 0);
+            frameBitmap.WritePixels(new Int32Rect(0, 0, renderWidth, renderHeight), frame, renderWidth * 4, 0);
         }
 
         await frameProcess.WaitForExitAsync(token);
-        string text = (await frameErrors).Trim();
+        string errorText = (await frameErrors).Trim();
         // The frame process exit code is checked before waiting on the companion, so a frame
         // failure throws without waiting for the companion to exit.
         if (frameProcess.ExitCode != 0)
         {
-            string message = (!string.IsNullOrWhiteSpace(text)) ? (EncodedStrings.Decode(-107427418L) + text) : (EncodedStrings.Decode(-107427395L) + frameProcess.ExitCode + EncodedStrings.Decode(-107431299L));
-            throw new global::System.InvalidOperationException(message);
+            string message = (!string.IsNullOrWhiteSpace(errorText)) ? (EncodedStrings.Decode(-107427418L) + errorText) : (EncodedStrings.Decode(-107427395L) + frameProcess.ExitCode + EncodedStrings.Decode(-107431299L));
+            throw new InvalidOperationException(message);
         }
 
         await companionProcess.WaitForExitAsync(token);
@@ -207,14 +207,14 @@ internal sealed partial class FrameStreamWindow : global::System.Windows.Window
         int offset = 0;
         while (offset < buffer.Length)
         {
-            int read = await stream.ReadAsync(buffer.AsMemory(offset, buffer.Length - offset), token).ConfigureAwait(continueOnCapturedContext: false);
+            int read = await stream.ReadAsync(buffer.AsMemory(offset, buffer.Length - offset), token).ConfigureAwait(false);
             // Zero bytes means end of stream. At a frame boundary that is a normal finish;
             // mid-frame it means a truncated frame.
             if (read == 0)
             {
                 if (offset != 0)
                 {
-                    throw new global::System.IO.EndOfStreamException(EncodedStrings.Decode(-107427389L));
+                    throw new EndOfStreamException(EncodedStrings.Decode(-107427389L));
                 }
 
                 return false;

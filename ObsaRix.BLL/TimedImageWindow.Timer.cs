@@ -45,7 +45,7 @@ internal sealed partial class TimedImageWindow
     /// </summary>
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
-        overlay.ConfigureMainWindow();
+        overlay.PlaceWindow();
         timer.Start();
     }
 

@@ -9,7 +9,7 @@ using System;
 /// 定时图片窗口
 /// 以透明背景显示一张图片，到达指定时长后由定时器处理
 /// </summary>
-internal sealed partial class TimedImageWindow : global::System.Windows.Window
+internal sealed partial class TimedImageWindow : Window
 {
     /// <summary>
     /// 覆盖窗口辅助实例
@@ -30,45 +30,45 @@ internal sealed partial class TimedImageWindow : global::System.Windows.Window
     /// <param name="anchorX">覆盖位置横坐标</param>
     /// <param name="anchorY">覆盖位置纵坐标</param>
     /// <param name="duration">显示时长</param>
-    internal TimedImageWindow(string imagePath, int width, int height, int anchorX, int anchorY, global::System.TimeSpan duration)
+    internal TimedImageWindow(string imagePath, int width, int height, int anchorX, int anchorY, TimeSpan duration)
     {
         // Loading comes first, so if it throws, no window state has been set.
         BitmapSource image = LoadImage(imagePath);
-        base.Title = EncodedStrings.Decode(-107437280L);
+        Title = EncodedStrings.Decode(-107437280L);
         DpiScale dpi = VisualTreeHelper.GetDpi(this);
-        base.Width = WindowOverlay.ConvertMatchFromPixels(width, dpi.DpiScaleX);
-        base.Height = WindowOverlay.ConvertMatchFromPixels(height, dpi.DpiScaleY);
-        base.SizeToContent = global::System.Windows.SizeToContent.Manual;
-        base.WindowState = global::System.Windows.WindowState.Normal;
-        base.WindowStartupLocation = global::System.Windows.WindowStartupLocation.Manual;
-        base.WindowStyle = global::System.Windows.WindowStyle.None;
-        base.ResizeMode = global::System.Windows.ResizeMode.NoResize;
+        Width = WindowOverlay.ConvertFromPixels(width, dpi.DpiScaleX);
+        Height = WindowOverlay.ConvertFromPixels(height, dpi.DpiScaleY);
+        SizeToContent = SizeToContent.Manual;
+        WindowState = WindowState.Normal;
+        WindowStartupLocation = WindowStartupLocation.Manual;
+        WindowStyle = WindowStyle.None;
+        ResizeMode = ResizeMode.NoResize;
         // AllowsTransparency is only allowed with WindowStyle.None, which is set just above.
         // Reversing the two lines throws.
-        base.AllowsTransparency = true;
-        base.Background = System.Windows.Media.Brushes.Transparent;
-        base.Topmost = true;
-        base.ShowInTaskbar = false;
+        AllowsTransparency = true;
+        Background = Brushes.Transparent;
+        Topmost = true;
+        ShowInTaskbar = false;
         overlay = new WindowOverlay(this, anchorX, anchorY, width, height);
         // Uniform scaling keeps the image's aspect ratio inside the window, leaving transparent
         // margins where the shapes differ.
-        System.Windows.Controls.Image image2 = new System.Windows.Controls.Image
+        Image imageView = new Image
         {
             Source = image,
-            Stretch = global::System.Windows.Media.Stretch.Uniform,
+            Stretch = Stretch.Uniform,
             SnapsToDevicePixels = true
         };
-        RenderOptions.SetBitmapScalingMode(image2, BitmapScalingMode.HighQuality);
-        base.Content = image2;
+        RenderOptions.SetBitmapScalingMode(imageView, BitmapScalingMode.HighQuality);
+        Content = imageView;
         // The timer is only configured here, not started. DispatcherTimer rejects a negative
         // interval with ArgumentOutOfRangeException.
         timer = new DispatcherTimer
         {
             Interval = duration
         };
-        timer.Tick += this.OnTimerTick;
-        base.Loaded += this.OnLoaded;
-        base.Closed += this.OnClosed;
-        base.PreviewKeyDown += this.OnPreviewKeyDown;
+        timer.Tick += OnTimerTick;
+        Loaded += OnLoaded;
+        Closed += OnClosed;
+        PreviewKeyDown += OnPreviewKeyDown;
     }
 }

@@ -31,12 +31,12 @@ internal sealed class WindowOverlay
     /// <summary>
     /// 像素换算为 WPF 单位
     /// </summary>
-    public static double ConvertMatchFromPixels(int pixels, double dpiScale) => pixels / (dpiScale > 0 ? dpiScale : 1);
+    public static double ConvertFromPixels(int pixels, double dpiScale) => pixels / (dpiScale > 0 ? dpiScale : 1);
 
     /// <summary>
     /// 按像素坐标放置窗口并置顶
     /// </summary>
-    public void ConfigureMainWindow()
+    public void PlaceWindow()
     {
         var handle = new WindowInteropHelper(mWindow).Handle;
         SetWindowPos(handle, new IntPtr(-1), mAnchorX, mAnchorY, mWidth, mHeight, 0x0040);
