@@ -44,15 +44,15 @@ namespace ObsaRix.Service
         /// <param name="NoticeIpChangeCallBack"></param>
         public void IpWatcher(List<string> oldIpList, Action<List<string>> NoticeIpChangeCallBack)
         {
-            var newip = NetworkHelper.GetIPv4Addresses();
+            var currentIps = NetworkHelper.GetIPv4Addresses();
             // Order and duplicates are ignored: a list with the same addresses in another order
             // counts as unchanged. A null old list is treated as empty, so any current address
             // triggers the callback.
-            if (!new HashSet<string>(oldIpList ?? new List<string>()).SetEquals(newip))
+            if (!new HashSet<string>(oldIpList ?? new List<string>()).SetEquals(currentIps))
             {
                 if (NoticeIpChangeCallBack != null)
                 {
-                    NoticeIpChangeCallBack(newip);
+                    NoticeIpChangeCallBack(currentIps);
                 }
             }
         }
@@ -105,7 +105,7 @@ namespace ObsaRix.Service
             }
             catch (Exception ex)
             {
-                ObsaRixWebsite.Utils.LogUtils.LogInfo("打开浏览器失败，原因：" + ex.ToString(), ObsaRixWebsite.Model.LogType.LogErr);
+                LogUtils.LogInfo("打开浏览器失败，原因：" + ex.ToString(), LogType.LogErr);
                 MessageBox.Show($"无法打开网页: {ex.Message}");
             }
         }
@@ -136,11 +136,11 @@ namespace ObsaRix.Service
                             return ticket;
                         }
                     }
-                    ObsaRixWebsite.Utils.LogUtils.LogInfo($"申请网页免登录票据失败，第{attempt}次，HTTP状态：{(int)response.StatusCode}", ObsaRixWebsite.Model.LogType.LogErr);
+                    LogUtils.LogInfo($"申请网页免登录票据失败，第{attempt}次，HTTP状态：{(int)response.StatusCode}", LogType.LogErr);
                 }
                 catch (Exception ex)
                 {
-                    ObsaRixWebsite.Utils.LogUtils.LogInfo($"申请网页免登录票据失败，第{attempt}次：{ex.Message}", ObsaRixWebsite.Model.LogType.LogErr);
+                    LogUtils.LogInfo($"申请网页免登录票据失败，第{attempt}次：{ex.Message}", LogType.LogErr);
                 }
                 if (attempt < 3)
                 {
@@ -187,7 +187,7 @@ namespace ObsaRix.Service
         /// <param name="enableButtons"></param>
         public async void StartWebsite(bool openBrowser, string caller, Action<string>? updateStatus = null, Action? enableButtons = null)
         {
-            ObsaRixWebsite.Utils.LogUtils.LogInfo("启动位置：" + caller, ObsaRixWebsite.Model.LogType.StartWebsitePosition);//记录请求启动网站位置 
+            LogUtils.LogInfo("启动位置：" + caller, LogType.StartWebsitePosition);//记录请求启动网站位置 
             // While StartUpdate is set, start requests are logged and then ignored.
             if (StartUpdate)
             {
@@ -203,14 +203,13 @@ namespace ObsaRix.Service
             {
                 try
                 {
-                    string dllPath = Path.Combine(WebSitePath, ObsaRixWebsiteEXE);
-                    string Err = "";
+                    string exePath = Path.Combine(WebSitePath, ObsaRixWebsiteEXE);
                     // Elevation is tried only when the normal start fails, which includes the case
                     // of a missing executable. StartProcessAsAdmin rechecks the path and returns
                     // quietly.
-                    if (!TryStartProcessNormal(dllPath, WebSitePath, "", out Err))
+                    if (!TryStartProcessNormal(exePath, WebSitePath, "", out _))
                     {
-                        StartProcessAsAdmin(dllPath, WebSitePath, "");
+                        StartProcessAsAdmin(exePath, WebSitePath, "");
                     }
                     var startupStopwatch = Stopwatch.StartNew();
                     int lastDisplayedSecond = -1;
@@ -261,7 +260,7 @@ namespace ObsaRix.Service
                             }
                             catch (Exception ex)
                             {
-                                ObsaRixWebsite.Utils.LogUtils.LogInfo("打开浏览器失败，原因：" + ex.ToString(), ObsaRixWebsite.Model.LogType.LogErr);
+                                LogUtils.LogInfo("打开浏览器失败，原因：" + ex.ToString(), LogType.LogErr);
                                 MessageBox.Show($"打开浏览器时出错: {ex.Message}");
                             }
                         }
@@ -272,7 +271,7 @@ namespace ObsaRix.Service
                 }
                 catch (Exception ex)
                 {
-                    ObsaRixWebsite.Utils.LogUtils.LogInfo("打开网站失败，原因：" + ex.ToString(), ObsaRixWebsite.Model.LogType.LogErr);
+                    LogUtils.LogInfo("打开网站失败，原因：" + ex.ToString(), LogType.LogErr);
                     MessageBox.Show($"启动失败: {ex.Message}");
                 }
             }
@@ -381,7 +380,7 @@ namespace ObsaRix.Service
         /// </summary>
         /// <param name="exePath"></param>
         /// <param name="workingDir"></param>
-        public bool TryStartProcessNormal(string exePath, string workingDir, string UpdaterAgr, out string ErrMessage)
+        public bool TryStartProcessNormal(string exePath, string workingDir, string arguments, out string ErrMessage)
         {
             ErrMessage = "";
             bool result = true;
@@ -398,7 +397,7 @@ namespace ObsaRix.Service
                     WorkingDirectory = workingDir,
                     UseShellExecute = false,
                     RedirectStandardError = false,
-                    Arguments = UpdaterAgr,
+                    Arguments = arguments,
                     RedirectStandardOutput = false,
                     WindowStyle = ProcessWindowStyle.Normal
                 };
@@ -426,7 +425,7 @@ namespace ObsaRix.Service
         /// </summary>
         /// <param name="exePath"></param>
         /// <param name="workingDir"></param>
-        public void StartProcessAsAdmin(string exePath, string workingDir, string UpdaterAgr)
+        public void StartProcessAsAdmin(string exePath, string workingDir, string arguments)
         {
             if (!File.Exists(exePath))
             {
@@ -442,7 +441,7 @@ namespace ObsaRix.Service
                     UseShellExecute = true,
                     RedirectStandardError = false,
                     RedirectStandardOutput = false,
-                    Arguments = UpdaterAgr,
+                    Arguments = arguments,
                     Verb = "runas",
                     WindowStyle = ProcessWindowStyle.Normal
                 };

@@ -35,7 +35,7 @@ namespace ObsaRixWebsite.Utils
         /// <param name="file">文件记录</param>
         /// <param name="fullPath">原文件</param>
         /// <param name="thumbnailPath">缩略图保存位置（wwwroot 下）</param>
-        public static async Task<(string fileName, string error)> GetFileImgAsync(string webSitePath, FileModel file, string fullPath, string thumbnailPath)
+        public static async Task<(string webPath, string error)> GetFileImgAsync(string webSitePath, FileModel file, string fullPath, string thumbnailPath)
         {
             try
             {

@@ -62,10 +62,10 @@ namespace ObsaRixWebsite.Utils
                         {
                             for (int x = 0; x < InputSize; x++)
                             {
-                                SKColor c = resized.GetPixel(x, y);
-                                input[0, 0, y, x] = (c.Red / 255f - 0.485f) / 0.229f;
-                                input[0, 1, y, x] = (c.Green / 255f - 0.456f) / 0.224f;
-                                input[0, 2, y, x] = (c.Blue / 255f - 0.406f) / 0.225f;
+                                SKColor pixel = resized.GetPixel(x, y);
+                                input[0, 0, y, x] = (pixel.Red / 255f - 0.485f) / 0.229f;
+                                input[0, 1, y, x] = (pixel.Green / 255f - 0.456f) / 0.224f;
+                                input[0, 2, y, x] = (pixel.Blue / 255f - 0.406f) / 0.225f;
                             }
                         }
                         using var results = session.Run(new[] { NamedOnnxValue.CreateFromTensor(inputName, input) });

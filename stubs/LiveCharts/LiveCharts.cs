@@ -247,13 +247,13 @@ namespace LiveCharts.Wpf
         /// </summary>
         private void DrawLegend(DrawingContext dc, double y)
         {
-            double dip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
+            double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
             var texts = new FormattedText[Series.Count];
             double width = 0;
             for (int i = 0; i < Series.Count; i++)
             {
                 texts[i] = new FormattedText(Series[i].Title ?? "", CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
-                    new Typeface("Segoe UI"), 12, Brushes.Black, dip);
+                    new Typeface("Segoe UI"), 12, Brushes.Black, pixelsPerDip);
                 width += 14 + texts[i].Width + 12;
             }
             double x = Math.Max((ActualWidth - width) / 2, 0);

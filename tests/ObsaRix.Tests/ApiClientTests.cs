@@ -129,7 +129,7 @@ public class ApiClientTests
     }
 
     /// <summary>
-    /// Reads a response the way MainWindow.5 does: a JSON string holding JsonDetailResponse JSON.
+    /// Reads a response the way MainWindow's heartbeat (MainWindow.Lifecycle.cs) does: a JSON string holding JsonDetailResponse JSON.
     /// </summary>
     private static JsonDetailResponse<T> Read<T>(string responseJson)
     {

@@ -6,7 +6,7 @@ namespace ObsaRix.Tests;
 /// <summary>
 /// NAS全量/增量入库（UpdateFileInfoWindow、AddFilesWindow）所依靠的 FileBLL.AddMissingFiles
 /// </summary>
-public class ProgramTests
+public class NasImportTests
 {
     [Fact]
     public void Nas_rescan_records_missing_folders_and_files_once_and_skips_program_folders()

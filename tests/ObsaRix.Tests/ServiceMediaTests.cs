@@ -32,9 +32,9 @@ public class ServiceMediaTests
     internal static void MakeClip(string path, int seconds, string size)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        using var p = Process.Start("ffmpeg", $"-v error -y -f lavfi -i testsrc=duration={seconds}:size={size}:rate=25 -c:v mpeg4 -q:v 10 \"{path}\"")!;
-        p.WaitForExit();
-        Assert.Equal(0, p.ExitCode);
+        using var ffmpeg = Process.Start("ffmpeg", $"-v error -y -f lavfi -i testsrc=duration={seconds}:size={size}:rate=25 -c:v mpeg4 -q:v 10 \"{path}\"")!;
+        ffmpeg.WaitForExit();
+        Assert.Equal(0, ffmpeg.ExitCode);
     }
 
     /// <summary>
