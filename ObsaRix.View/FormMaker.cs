@@ -41,11 +41,9 @@ namespace ObsaRix.View
                 Orientation = Orientation.Horizontal,
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            var margin = 0.0;
-            var leftM = 0.0;
             // Half of Margin is the gap on the icon's left and again between icon and text box.
-            margin = Margin / 2;
-            leftM = 0;
+            var gap = Margin / 2;
+            var topMargin = 0.0;
             var iw = 18.0;
             var ih = iw;
             var icoLeft = new Image
@@ -53,12 +51,10 @@ namespace ObsaRix.View
                 Width = iw,
                 Height = ih,
                 Source = new BitmapImage(new Uri("pack://application:,,,/ObsaRix;component/Resource/" + icon)),
-                Margin = new Thickness(margin, leftM, 0, 0),
+                Margin = new Thickness(gap, topMargin, 0, 0),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            margin = Margin / 2;
-            leftM = 0;
             // The text box width is what remains of w after the icon, its gaps and left; for
             // example w=300, Margin=20, left=30 gives 300-18-10-30-20 = 222.
             iw = w - iw- Margin / 2- left- Margin;
@@ -70,7 +66,7 @@ namespace ObsaRix.View
                 FontSize = 14,
                 Padding = new Thickness(0, 0, 0, 0),
                 BorderThickness = new Thickness(0, 0, 0, 0),
-                Margin = new Thickness(margin, leftM, 0, 0),
+                Margin = new Thickness(gap, topMargin, 0, 0),
                 InputScope = new InputScope()
                 {
                     Names = { new InputScopeName(InputScopeNameValue.TelephoneNumber) }
@@ -102,7 +98,7 @@ namespace ObsaRix.View
         /// Same layout as CreateIconInput, but a gray placeholder sits behind a transparent
         /// PasswordBox, because PasswordBox has no placeholder of its own.
         /// </summary>
-        public Border CreateIconPwdInput(string icon, string placeholder, double Margin, int Radius, double left, double top, double w, double h, out PasswordBox mTextBox)
+        public Border CreateIconPwdInput(string icon, string placeholder, double Margin, int Radius, double left, double top, double w, double h, out PasswordBox pwdBox)
         {
             SolidColorBrush blueBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ColorBasic));
             SolidColorBrush borderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ColorBorder));
@@ -113,8 +109,8 @@ namespace ObsaRix.View
                 Orientation = Orientation.Horizontal,
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            var margin = Margin / 2;
-            var leftM = 0.0;
+            var gap = Margin / 2;
+            var topMargin = 0.0;
             var iw = 18.0;
             var ih = iw;
             var icoLeft = new Image
@@ -122,12 +118,10 @@ namespace ObsaRix.View
                 Width = iw,
                 Height = ih,
                 Source = new BitmapImage(new Uri("pack://application:,,,/ObsaRix;component/Resource/" + icon)),
-                Margin = new Thickness(margin, leftM, 0, 0),
+                Margin = new Thickness(gap, topMargin, 0, 0),
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            margin = Margin / 2;
-            leftM = 0;
             // Same width rule as the plain input: w minus icon, gaps and left.
             iw = w - iw - Margin / 2 - left - Margin;
             ih = h;
@@ -135,7 +129,7 @@ namespace ObsaRix.View
             {
                 Width = iw,
                 Height = ih,
-                Margin = new Thickness(margin, leftM, 0, 0)
+                Margin = new Thickness(gap, topMargin, 0, 0)
             };
             // The placeholder ignores hit testing, so clicks on it reach the password box
             // underneath.
@@ -148,7 +142,7 @@ namespace ObsaRix.View
                 HorizontalAlignment = HorizontalAlignment.Left,
                 IsHitTestVisible = false
             };
-            mTextBox = new PasswordBox
+            pwdBox = new PasswordBox
             {
                 FontSize = 14,
                 Padding = new Thickness(0, 0, 0, 0),
@@ -165,7 +159,7 @@ namespace ObsaRix.View
             };
             // The placeholder shows only while the password is empty, so it is visible at first
             // and comes back after the text is cleared.
-            mTextBox.PasswordChanged += (s, e) =>
+            pwdBox.PasswordChanged += (s, e) =>
             {
                 if (s is PasswordBox passwordBox)
                 {
@@ -176,7 +170,7 @@ namespace ObsaRix.View
             };
             // The placeholder is added first so the password box is drawn over it in the grid.
             cgrid.Children.Add(placeholderText);
-            cgrid.Children.Add(mTextBox);
+            cgrid.Children.Add(pwdBox);
             panel.Children.Add(icoLeft);
             panel.Children.Add(cgrid);
             var BorderBox = new Border
@@ -188,15 +182,15 @@ namespace ObsaRix.View
                 Child = panel,
                 Margin = new Thickness(left, top, 0, 0)
             };
-            mTextBox.GotFocus += (s, e) => BorderBox.BorderBrush = blueBrush;
-            mTextBox.LostFocus += (s, e) => BorderBox.BorderBrush = borderBrush;
+            pwdBox.GotFocus += (s, e) => BorderBox.BorderBrush = blueBrush;
+            pwdBox.LostFocus += (s, e) => BorderBox.BorderBrush = borderBrush;
             return BorderBox;
         }
         /// <summary>
         /// Colors are brush strings for BrushConverter; an empty background becomes transparent and
         /// an empty text color becomes black.
         /// </summary>
-        public Button CreateBtn(int FontSize, string Title, double left, double top, int Radius, double w, double h, string textColor, string bgColor, string boderColor)
+        public Button CreateBtn(int FontSize, string Title, double left, double top, int Radius, double w, double h, string textColor, string bgColor, string borderColor)
         {
             var button = new Button
             {
@@ -206,7 +200,7 @@ namespace ObsaRix.View
                 VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(left, top, 0, 0),
                 HorizontalContentAlignment = HorizontalAlignment.Center,
-                Template = StyleHelper.GetButtonStyle(boderColor, Radius, 1, 0),
+                Template = StyleHelper.GetButtonTemplate(borderColor, Radius, 1, 0),
                 FontSize = FontSize
             };
             if (!string.IsNullOrEmpty(bgColor))

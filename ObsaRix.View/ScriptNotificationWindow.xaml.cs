@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace ObsaRix.View
 {
-    public partial class ScriptNotificationWindow : System.Windows.Window
+    public partial class ScriptNotificationWindow : Window
     {
         public ScriptNotificationWindow()
         {
@@ -15,7 +15,7 @@ namespace ObsaRix.View
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // 获取屏幕的工作区域
-            Rect workArea = System.Windows.SystemParameters.WorkArea;
+            Rect workArea = SystemParameters.WorkArea;
 
             // 计算窗口的位置 右上
             this.Left = workArea.Right - this.Width - 20;

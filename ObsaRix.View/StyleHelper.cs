@@ -10,9 +10,9 @@ namespace ObsaRix.View
         /// Builds a button template in code: a rounded border whose background follows the button's
         /// Background.
         /// </summary>
-        public static ControlTemplate GetButtonStyle(string BorderColor, int Radius, int BorderWidth, int Padding)
+        public static ControlTemplate GetButtonTemplate(string BorderColor, int Radius, int BorderWidth, int Padding)
         {
-            ControlTemplate style = new ControlTemplate(typeof(Button));
+            ControlTemplate template = new ControlTemplate(typeof(Button));
             FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.CornerRadiusProperty, new CornerRadius(Radius));
             // With an empty color no border brush is set, so the border width takes space but
@@ -30,8 +30,8 @@ namespace ObsaRix.View
             // Padding is a uniform inset around the content, in pixels.
             content.SetValue(ContentPresenter.MarginProperty, new Thickness(Padding));
             border.AppendChild(content);
-            style.VisualTree = border;
-            return style;
+            template.VisualTree = border;
+            return template;
         }
     }
 }

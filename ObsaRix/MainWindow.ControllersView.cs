@@ -87,16 +87,16 @@ namespace ObsaRix
             };
             // Two Runs in one TextBlock let the greeting and the name part use different colors on
             // one line.
-            Run r1 = new("您好！")
+            Run greetingRun = new("您好！")
             {
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999),
             };
-            Run r2 = new("朋友。")
+            Run nameRun = new("朋友。")
             {
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
             };
-            nicknameText.Inlines.Add(r1);
-            nicknameText.Inlines.Add(r2);
+            nicknameText.Inlines.Add(greetingRun);
+            nicknameText.Inlines.Add(nameRun);
 
 
             nickPanel.Children.Add(vipPanel);
@@ -124,7 +124,7 @@ namespace ObsaRix
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                 Cursor = System.Windows.Input.Cursors.Hand
             };
-            System.Windows.Controls.Image img2 = new System.Windows.Controls.Image
+            Image rechargeIcon = new Image
             {
                 Source = new BitmapImage(new Uri("pack://application:,,,/ObsaRix;component/Resource/icon_recharge.png")),
                 Width = TopInfoHeight * 0.5,
@@ -132,15 +132,15 @@ namespace ObsaRix
                 Margin = new Thickness(0, 0, 5, 0)
             };
 
-            TextBlock textBlock2 = new()
+            TextBlock rechargeText = new()
             {
                 Text = "会员中心",
                 FontSize = 12,
                 VerticalAlignment = System.Windows.VerticalAlignment.Center,
             };
 
-            rechargePanel.Children.Add(img2);
-            rechargePanel.Children.Add(textBlock2);
+            rechargePanel.Children.Add(rechargeIcon);
+            rechargePanel.Children.Add(rechargeText);
 
             //退出
             exitPanel = new StackPanel()
@@ -149,7 +149,7 @@ namespace ObsaRix
                 VerticalAlignment = System.Windows.VerticalAlignment.Center,
                 Cursor = System.Windows.Input.Cursors.Hand
             };
-            System.Windows.Controls.Image img3 = new System.Windows.Controls.Image
+            Image exitIcon = new Image
             {
                 Source = new BitmapImage(new Uri("pack://application:,,,/ObsaRix;component/Resource/icon_login_out.png")),
                 Width = TopInfoHeight * 0.4,
@@ -157,7 +157,7 @@ namespace ObsaRix
                 Margin = new Thickness(10, 0, 5, 0)
             };
 
-            TextBlock textBlock3 = new()
+            TextBlock exitText = new()
             {
                 Text = "退出",
                 FontSize = 12,
@@ -165,8 +165,8 @@ namespace ObsaRix
                 VerticalAlignment = System.Windows.VerticalAlignment.Center,
             };
 
-            exitPanel.Children.Add(img3);
-            exitPanel.Children.Add(textBlock3);
+            exitPanel.Children.Add(exitIcon);
+            exitPanel.Children.Add(exitText);
 
             controllerBarPanel.Children.Add(rechargePanel);
             controllerBarPanel.Children.Add(exitPanel);
@@ -253,21 +253,21 @@ namespace ObsaRix
 
             //日志区
 
-            double logX = w + Margin * 3 * 1.0;
-            double logY = h;
+            double logWidth = w + Margin * 3;
+            double logHeight = h;
             // The log panel uses the chart's top and left and is centered like it, so when shown
             // it lies over the chart. Its height is the chart height without the 28-pixel legend
             // strip.
             double logTop = top;
             double logLeft = left;
-            double logRight = 0 * 1.0;
-            double logBottom = 0 * 1.0;
+            double logRight = 0;
+            double logBottom = 0;
 
             //日志区边框
             _logContainer = new Border
             {
-                Width = logX,
-                Height = logY,
+                Width = logWidth,
+                Height = logHeight,
                 Margin = new Thickness(logLeft, logTop, logRight, logBottom),
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
                 VerticalAlignment = System.Windows.VerticalAlignment.Top,
@@ -341,11 +341,11 @@ namespace ObsaRix
 
             // IpList must hold at least one entry, or indexing [0] throws. This single row shows
             // the first address.
-            var iplistBox1 = CreateIpRow(IpList[0], w, h);
-            iplistBox1.Margin = new Thickness(left, top, 0, 0);
-            iplistBox1.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-            iplistBox1.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-            controllersGrid.Children.Add(iplistBox1);
+            var firstIpRow = CreateIpRow(IpList[0], w, h);
+            firstIpRow.Margin = new Thickness(left, top, 0, 0);
+            firstIpRow.VerticalAlignment = System.Windows.VerticalAlignment.Top;
+            firstIpRow.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            controllersGrid.Children.Add(firstIpRow);
 
             // The dropdown gets the same left and top as the single row, so when it opens it
             // covers that row exactly. It also lists the first address again.
@@ -385,13 +385,13 @@ namespace ObsaRix
 
 
             // 鼠标悬停显示陪同
-            iplistBox1.MouseEnter += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Visible;
-            // Once open, the dropdown covers iplistBox1, so the pointer is over the dropdown.
+            firstIpRow.MouseEnter += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Visible;
+            // Once open, the dropdown covers firstIpRow, so the pointer is over the dropdown.
             // Closing is therefore tied to leaving the dropdown, not the row.
             iplistBoxDropdown.MouseLeave += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Collapsed;
 
             // 鼠标悬停显示陪同
-            iplistBox1.MouseEnter += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Visible;
+            firstIpRow.MouseEnter += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Visible;
             iplistBoxDropdown.MouseLeave += (s, e) => iplistBoxDropdown.Visibility = System.Windows.Visibility.Collapsed;
 
             //管理按钮行
@@ -444,7 +444,7 @@ namespace ObsaRix
                 Background = System.Windows.Media.Brushes.White,
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 Padding = new Thickness(10, 5, 10, 5),
             };
             btn_manage_user.Cursor = Cursors.Hand;
@@ -452,7 +452,7 @@ namespace ObsaRix
             Grid.SetColumn(btn_manage_user, 0); // 放在第一列
             manageBoxPanel.Children.Add(btn_manage_user);
 
-            btn_manage_permission = new System.Windows.Controls.Button
+            btn_clear_cache = new System.Windows.Controls.Button
             {
                 Content = "清除缓存",
                 Width = columnWidth,
@@ -461,13 +461,13 @@ namespace ObsaRix
                 Background = System.Windows.Media.Brushes.White,
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 Margin = new Thickness(5,0,0,0),
                 Padding = new Thickness(10, 5, 10, 5),
             };
-            btn_manage_permission.Cursor = Cursors.Hand;
-            Grid.SetColumn(btn_manage_permission, 1); // 放在第2列
-            manageBoxPanel.Children.Add(btn_manage_permission);
+            btn_clear_cache.Cursor = Cursors.Hand;
+            Grid.SetColumn(btn_clear_cache, 1); // 放在第2列
+            manageBoxPanel.Children.Add(btn_clear_cache);
 
             btn_open_website = new System.Windows.Controls.Button
             {
@@ -478,7 +478,7 @@ namespace ObsaRix
                 Background = System.Windows.Media.Brushes.White,
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 Margin = new Thickness(5, 0, 0, 0),
                 Padding = new Thickness(10, 5, 10, 5),
             };
@@ -495,7 +495,7 @@ namespace ObsaRix
                 Background = System.Windows.Media.Brushes.White,
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 Margin = new Thickness(5, 0, 0, 0),
                 Padding = new Thickness(10, 5, 10, 5),
             };
@@ -542,7 +542,7 @@ namespace ObsaRix
                 Background = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 Foreground = System.Windows.Media.Brushes.White,
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 FontSize = 12
             };
 
@@ -559,7 +559,7 @@ namespace ObsaRix
                 Background = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorFolder),
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBlack),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorFolderBorder),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorFolderBorder, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorFolderBorder, 8, 1, 8),
                 FontSize = 12
             };
 
@@ -576,7 +576,7 @@ namespace ObsaRix
                 Background = System.Windows.Media.Brushes.White,
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorBasic, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorBasic, 8, 1, 8),
                 FontSize = 12
             };
 
@@ -592,7 +592,7 @@ namespace ObsaRix
                 BorderThickness = new Thickness(0),
                 Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999),
                 Background = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorF2),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorF2, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorF2, 8, 1, 8),
                 HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center,
                 FontSize = 12
             };
@@ -611,7 +611,7 @@ namespace ObsaRix
                 Background = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorRED),
                 Foreground = System.Windows.Media.Brushes.White,
                 BorderBrush = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorRED),
-                Template = StyleHelper.GetButtonStyle(ColorManager.ColorRED, 8, 1, 8),
+                Template = StyleHelper.GetButtonTemplate(ColorManager.ColorRED, 8, 1, 8),
                 FontSize = 12
             };
 

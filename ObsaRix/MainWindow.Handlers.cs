@@ -100,7 +100,7 @@ namespace ObsaRix
             catch (Exception ex)
             {
                 LogUtils.LogInfo("语音服务切换异常: " + ex.Message, LogType.LogErr);
-                System.Windows.MessageBox.Show("启动语音助手失败，请检查麦克风设备！\n" + ex.Message, "硬件错误");
+                MessageBox.Show("启动语音助手失败，请检查麦克风设备！\n" + ex.Message, "硬件错误");
                 // 切换失败，状态回滚为关
                 this.lab_voice_lisener.Content = "开语音助手";
                 // After any failure the state reads as off, so the next click tries to start
@@ -169,19 +169,19 @@ namespace ObsaRix
 
                 try
                 {
-                    string explorerPath = System.IO.Path.Combine(
+                    string explorerPath = Path.Combine(
                         Environment.GetFolderPath(Environment.SpecialFolder.Windows),
                         "explorer.exe"
                     );
 
-                    if (!System.IO.File.Exists(explorerPath))
+                    if (!File.Exists(explorerPath))
                         throw new Exception($"explorer.exe 未找到，路径无效：{explorerPath}");
 
                     // /select makes Explorer open the temp folder with the zip highlighted.
                     // Quoting keeps paths with spaces intact.
                     string args = $" /select,\"{tempZipFile}\"";
 
-                    var psi = new System.Diagnostics.ProcessStartInfo
+                    var psi = new ProcessStartInfo
                     {
                         FileName = explorerPath,
                         Arguments = args,
@@ -189,7 +189,7 @@ namespace ObsaRix
                         Verb = "open"
                     };
 
-                    using (var process = System.Diagnostics.Process.Start(psi))
+                    using (var process = Process.Start(psi))
                     {
                         Console.WriteLine($"✅ Explorer 已启动（使用 explorer.exe），进程 ID：{process.Id}");
                     }
@@ -213,7 +213,7 @@ namespace ObsaRix
                 Console.WriteLine($"❌ 出现异常: {ex.GetType()}: {ex.Message}");
                 Console.WriteLine($"📌 堆栈跟踪:\n{ex.StackTrace}");
                 LogUtils.LogInfo($"备份时失败，原因: {ex.Message}", LogType.LogErr);
-                System.Windows.MessageBox.Show(
+                MessageBox.Show(
                     $"备份失败: {ex.Message}\n{ex.StackTrace}",
                     "错误",
                     MessageBoxButton.OK,
@@ -249,11 +249,11 @@ namespace ObsaRix
                 // 如果本地没有这个文件（比如被杀软删了或者随附的时候漏掉了）
                 if (!File.Exists(exePath))
                 {
-                    System.Windows.MessageBox.Show("系统缺少 C++ 运行环境，且未找到本地安装组件。\n请联系管理员或重新下载完整软件。", "环境缺失", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show("系统缺少 C++ 运行环境，且未找到本地安装组件。\n请联系管理员或重新下载完整软件。", "环境缺失", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
-                var result = System.Windows.MessageBox.Show("AI识图功能需要依赖基础运行环境 (Visual C++)。\n\n系统检测到您尚未安装此组件。点击“确定”将自动为您安装（期间可能触发安全提示，请允许）。\n\n安装完成AI识图自动开启，你可以尝试上传一张人像试试！",
+                var result = MessageBox.Show("AI识图功能需要依赖基础运行环境 (Visual C++)。\n\n系统检测到您尚未安装此组件。点击“确定”将自动为您安装（期间可能触发安全提示，请允许）。\n\n安装完成AI识图自动开启，你可以尝试上传一张人像试试！",
                                 "首次配置向导",
                                 MessageBoxButton.OKCancel,
                                 MessageBoxImage.Information);
@@ -262,7 +262,7 @@ namespace ObsaRix
                 {
                     try
                     {
-                        var psi = new System.Diagnostics.ProcessStartInfo
+                        var psi = new ProcessStartInfo
                         {
                             FileName = exePath,
                             Arguments = "/install /passive /norestart",
@@ -272,7 +272,7 @@ namespace ObsaRix
 
                         // Starting with the runas verb throws Win32Exception when the elevation
                         // prompt is declined. That is handled separately below.
-                        using (var process = System.Diagnostics.Process.Start(psi))
+                        using (var process = Process.Start(psi))
                         {
                             // The window stays disabled until the installer exits. The finally
                             // block re-enables it on every path.
@@ -288,24 +288,24 @@ namespace ObsaRix
                            
                             // The button is hidden only after a confirmed install, so a failed or
                             // cancelled install leaves it available for another try.
-                            Btn_OpenAI.Visibility = System.Windows.Visibility.Collapsed; // 环境已就绪，隐藏按钮
-                            System.Windows.MessageBox.Show("基础环境安装成功！AI识图功能现已在后台就绪。", "安装成功", MessageBoxButton.OK, MessageBoxImage.Information);
+                            Btn_OpenAI.Visibility = Visibility.Collapsed; // 环境已就绪，隐藏按钮
+                            MessageBox.Show("基础环境安装成功！AI识图功能现已在后台就绪。", "安装成功", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         else
                         {
-                            System.Windows.MessageBox.Show("安装未成功或被中断，AI功能暂时无法启动。", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            MessageBox.Show("安装未成功或被中断，AI功能暂时无法启动。", "提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                         return;      
                     }
                     catch (System.ComponentModel.Win32Exception)
                     {
-                        System.Windows.MessageBox.Show("您取消了权限授权，安装已终止。", "提示");
+                        MessageBox.Show("您取消了权限授权，安装已终止。", "提示");
                         return; // 注意：不要修改按钮可见性
                     }
                     catch (Exception ex)
                     {
                         LogUtils.LogInfo("运行 VC++ 安装程序失败: " + ex.Message, LogType.LogErr);
-                        System.Windows.MessageBox.Show("启动安装程序异常: " + ex.Message, "错误");
+                        MessageBox.Show("启动安装程序异常: " + ex.Message, "错误");
                         return;
                     }
                     finally
@@ -341,12 +341,12 @@ namespace ObsaRix
                 );
         }
 
-        public void Btn_ManagePermission_Click(object sender, EventArgs e)
+        public void Btn_ClearCache_Click(object sender, EventArgs e)
         {
             // The deletion runs in the background without being awaited, so this message appears
             // before the folder is actually removed.
             DeleteLogFolderAsync();
-            System.Windows.MessageBox.Show("缓存清理完成！", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show("缓存清理完成！", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void DeleteLogFolderAsync()
@@ -473,22 +473,22 @@ namespace ObsaRix
             try
             {
                 // 2. 查库：限制 20 条，防止小文件高速下载时 UI 瞬间爆卡
-                var WaitReNames = mFileBLL.GetNoThumbnailFiles(20);
+                var pendingFiles = mFileBLL.GetNoThumbnailFiles(20);
 
-                if (WaitReNames.Count > 0)
+                if (pendingFiles.Count > 0)
                 {
                     // This can return null when no profile language supports OCR. OCR is then
                     // skipped, but thumbnails are still saved.
                     OcrEngine ocrEngine = OcrEngine.TryCreateFromUserProfileLanguages();
 
-                    foreach (var file in WaitReNames)
+                    foreach (var file in pendingFiles)
                     {
                         // The outer catch still writes a placeholder thumbnail for the failed
                         // file, so the database no longer reports it as lacking a thumbnail.
                         try // 单个文件处理，防止一个文件报错导致全盘中断
                         {
-                            string smallPath = "wwwroot/uploads" + file.f_route + file.f_files_rel_name;
-                            string fullPath = Path.Combine(this.WebSitePath, smallPath.Replace("/", "\\"));
+                            string relativePath = "wwwroot/uploads" + file.f_route + file.f_files_rel_name;
+                            string fullPath = Path.Combine(this.WebSitePath, relativePath.Replace("/", "\\"));
                             string smallPic = $"wwwroot/uploads/SmallPic/";
                             string nameWithoutExt = Path.GetFileNameWithoutExtension(fullPath);
                             // Adding the timestamp to the second makes the thumbnail name change
@@ -524,12 +524,12 @@ namespace ObsaRix
                                     using (var ms = new MemoryStream())
                                     {
                                         // 兼容中文路径方案
-                                        bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                                        bitmap.Save(ms, ImageFormat.Bmp);
                                         byte[] bytes = ms.ToArray();
 
-                                        using (var rafStream = new Windows.Storage.Streams.InMemoryRandomAccessStream())
+                                        using (var rafStream = new InMemoryRandomAccessStream())
                                         {
-                                            using (var writer = new Windows.Storage.Streams.DataWriter(rafStream.GetOutputStreamAt(0)))
+                                            using (var writer = new DataWriter(rafStream.GetOutputStreamAt(0)))
                                             {
                                                 writer.WriteBytes(bytes);
                                                 // StoreAsync must complete before decoding, or the
@@ -537,7 +537,7 @@ namespace ObsaRix
                                                 await writer.StoreAsync();
                                             }
 
-                                            var decoder = await Windows.Graphics.Imaging.BitmapDecoder.CreateAsync(rafStream);
+                                            var decoder = await BitmapDecoder.CreateAsync(rafStream);
                                             var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
 
                                             using (softwareBitmap)
@@ -546,8 +546,7 @@ namespace ObsaRix
                                                 if (ocrResult != null && !string.IsNullOrEmpty(ocrResult.Text))
                                                 {
                                                     // 清理乱码空格
-                                                    string cleanedText = Regex.Replace(ocrResult.Text, @"(?<=[^\x00-\xff])[ \t\u3000]+|[ \t\u3000]+(?=[^\x00-\xff])", "");
-                                                    ocrText = cleanedText;
+                                                    ocrText = Regex.Replace(ocrResult.Text, @"(?<=[^\x00-\xff])[ \t\u3000]+|[ \t\u3000]+(?=[^\x00-\xff])", "");
                                                 }
                                             }
                                         }
@@ -572,10 +571,7 @@ namespace ObsaRix
                             LogUtils.LogInfo($"生成文件 {file.f_files_name} 缩略图时异常,执行SQL结果 :{sqlResult}: {ex.Message}", LogType.LogErr);
                         }
                     }
-                    string outptStr = "本批缩略图处理完成，共";
-                    int RecordCount = WaitReNames.Count; // 获取计数
-                    string conOutptStr = "个文件，时间：";
-                    LogUtils.LogInfo(outptStr + RecordCount.ToString() + conOutptStr + DateTime.Now.ToString(), LogType.Debug);
+                    LogUtils.LogInfo("本批缩略图处理完成，共" + pendingFiles.Count.ToString() + "个文件，时间：" + DateTime.Now.ToString(), LogType.Debug);
 
                     // 【优化】再查库看是否还有残留的（可能是极解析失败的文件，避免死循环重跑 20 个）
                     var remain = mFileBLL.GetNoThumbnailFiles(1);

@@ -66,8 +66,8 @@ namespace ObsaRix
         {
             // An empty setting means the user has never been asked. "1" recreates the shortcut on
             // every call, and any other value does nothing.
-            string result = ConfigManager.Instance.Settings.CreateDeskIcon;
-            if (string.IsNullOrEmpty(result))
+            string createDeskIconSetting = ConfigManager.Instance.Settings.CreateDeskIcon;
+            if (string.IsNullOrEmpty(createDeskIconSetting))
             {
                 MessageBoxResult btnResult = MessageBox.Show("您是否创建桌面快捷方式？", "提示", MessageBoxButton.YesNo);
                 if (btnResult == MessageBoxResult.Yes)
@@ -84,7 +84,7 @@ namespace ObsaRix
                     ConfigManager.Instance.Save();
                 }
             }
-            else if (result == "1")
+            else if (createDeskIconSetting == "1")
             {
                 // Save overwrites any existing ralmeno.lnk, so repeating this on each call keeps
                 // the target pointing at the current executable.
@@ -271,11 +271,11 @@ namespace ObsaRix
            // 扫描图标
 
         // 1. 创建可复制的IP文本框（只读但支持复制）
-        string Url = "http://" + ip + ":" + this.WebSitePort.ToString();
+        string url = "http://" + ip + ":" + this.WebSitePort.ToString();
             // The text box is read-only so the URL can be selected and copied but not edited.
             TextBox ipTextBox = new TextBox()
             {
-               Text = Url, // 组合带端口的完整URL，即局域网IP地址
+               Text = url, // 组合带端口的完整URL，即局域网IP地址
                FontSize = 17,               // 字体大小适配日志区域
             FontWeight = FontWeights.Bold,// 文本统一加粗
             VerticalAlignment =    VerticalAlignment.Center,   // 垂直居中
@@ -286,13 +286,11 @@ namespace ObsaRix
             IsReadOnly = true, // 禁用编辑（只读）
             Cursor = Cursors.Arrow // 箭头光标
             };
-            string ipTextColor = "";
             try
             {
                // If the configured color is missing or cannot be parsed, the empty catch leaves
                // the text box with its default foreground.
-               ipTextColor = ColorManager.ColorBasic;
-               ipTextBox.Foreground = (SolidColorBrush)(new BrushConverter().ConvertFrom(ipTextColor));
+               ipTextBox.Foreground = (SolidColorBrush)(new BrushConverter().ConvertFrom(ColorManager.ColorBasic));
            }
            catch { }
             Grid.SetColumn(ipTextBox, 0);
@@ -338,7 +336,7 @@ namespace ObsaRix
             scanIcon.MouseLeftButtonDown += (s, e) =>
             {
                // 弹出新窗口，显示二维码
-               QrCodeWindow qrWindow = new QrCodeWindow(Url + "/guide_page.html");
+               QrCodeWindow qrWindow = new QrCodeWindow(url + "/guide_page.html");
                // Each click opens another independent window, because Show does not block and
                // nothing here checks for an open one.
                qrWindow.Show();   // 非模态窗口
@@ -364,7 +362,7 @@ namespace ObsaRix
             if (Btn_OpenAI != null) Btn_OpenAI.Click -= Btn_OpenAI_Click;
             if (btn_reset_count != null) btn_reset_count.Click -= Btn_ResetCount_Click;
             if (btn_open_website != null) btn_open_website.Click -= BtnOpenWebsite_Click;
-            if (btn_manage_permission != null) btn_manage_permission.Click -= Btn_ManagePermission_Click;
+            if (btn_clear_cache != null) btn_clear_cache.Click -= Btn_ClearCache_Click;
             if (btn_manage_user != null) btn_manage_user.Click -= Btn_ManageUser_Click;
 
             // 重新绑定事件
@@ -377,7 +375,7 @@ namespace ObsaRix
             if (Btn_OpenAI != null) Btn_OpenAI.Click += Btn_OpenAI_Click;
             if (btn_reset_count != null) btn_reset_count.Click += Btn_ResetCount_Click;
             if (btn_open_website != null) btn_open_website.Click += BtnOpenWebsite_Click;
-            if (btn_manage_permission != null) btn_manage_permission.Click += Btn_ManagePermission_Click;
+            if (btn_clear_cache != null) btn_clear_cache.Click += Btn_ClearCache_Click;
             if (btn_manage_user != null) btn_manage_user.Click += Btn_ManageUser_Click;
         }
         #endregion

@@ -272,11 +272,11 @@ namespace ObsaRix
 
             if (typeDataArr != null)
             {
-                foreach (var item in typeDataArr)
+                foreach (var typeData in typeDataArr)
                 {
-                    if (item.UrlArr != null)
+                    if (typeData.UrlArr != null)
                     {
-                        foreach (var item1 in item.UrlArr)
+                        foreach (var url in typeData.UrlArr)
                         {
                             total++;
                         }
@@ -286,15 +286,15 @@ namespace ObsaRix
 
             if (jobTypeDataArr != null)
             {
-                foreach (var item in jobTypeDataArr)
+                foreach (var jobData in jobTypeDataArr)
                 {
-                    if (item.TypeDataArr != null)
+                    if (jobData.TypeDataArr != null)
                     {
-                        foreach (var item1 in item.TypeDataArr)
+                        foreach (var typeData in jobData.TypeDataArr)
                         {
                             // Unlike the first pass, this loop assumes UrlArr is non-null for
                             // every job category. A null UrlArr throws here.
-                            foreach (var item2 in item1.UrlArr)
+                            foreach (var url in typeData.UrlArr)
                             {
                                 total++;
                             }
@@ -309,7 +309,7 @@ namespace ObsaRix
             if (typeDataArr != null)
             {
                 //增加日志
-                sb.Append("1 插入无职业关联的网站,数据如下\r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(typeDataArr));
+                sb.Append("1 插入无职业关联的网站,数据如下\r\n" + JsonConvert.SerializeObject(typeDataArr));
                 sb.Append("\r\n======================");
 
                 foreach (var jsonType in typeDataArr)
@@ -326,8 +326,8 @@ namespace ObsaRix
 
                     var modelCategoryReturn = mWebsiteCategoriesBLL.Insert(categoriesRequest, user_id);
                     //增加日志
-                    sb.Append("\r\n1.1 写入类别信息,执行结果如下 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(categoriesRequest));
-                    sb.Append("\r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(modelCategoryReturn));
+                    sb.Append("\r\n1.1 写入类别信息,执行结果如下 \r\n" + JsonConvert.SerializeObject(categoriesRequest));
+                    sb.Append("\r\n" + JsonConvert.SerializeObject(modelCategoryReturn));
                     sb.Append("\r\n======================");
 
 
@@ -338,7 +338,7 @@ namespace ObsaRix
                         if (jsonType.UrlArr != null)
                         {
                             //增加日志
-                            sb.Append("1.21 有网址需要添加 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(jsonType.UrlArr));
+                            sb.Append("1.21 有网址需要添加 \r\n" + JsonConvert.SerializeObject(jsonType.UrlArr));
                             foreach (var jsonUrl in jsonType.UrlArr)
                             {
                                 WebsiteLinksRequest linkRequest = new WebsiteLinksRequest();
@@ -353,7 +353,7 @@ namespace ObsaRix
                                 linkRequest.descr = "";
                                 var returlWebsite = mWebsiteLinksBLL.Insert(linkRequest, user_id);
                                 //增加日志
-                                sb.Append("网址导入结果 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(returlWebsite));
+                                sb.Append("网址导入结果 \r\n" + JsonConvert.SerializeObject(returlWebsite));
                                 countProcessed++;
                                 Dispatcher.Invoke(() =>
                                 {
@@ -385,7 +385,7 @@ namespace ObsaRix
             // =================================================
             if (jobTypeDataArr != null)
             {
-                sb.Append("\r\n2 插入有职业关联的网站,数据如下\r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(jobTypeDataArr));
+                sb.Append("\r\n2 插入有职业关联的网站,数据如下\r\n" + JsonConvert.SerializeObject(jobTypeDataArr));
                 sb.Append("\r\n======================");
 
                 foreach (var jobData in jobTypeDataArr)
@@ -396,15 +396,14 @@ namespace ObsaRix
                     jobsRequest.name = jobData.Job;
 
                     var ModelReturnJobs = mJobsBLL.Insert(jobsRequest, user_id);
-                    sb.Append("\r\n2.1 写入职业信息结果如下 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(ModelReturnJobs));
+                    sb.Append("\r\n2.1 写入职业信息结果如下 \r\n" + JsonConvert.SerializeObject(ModelReturnJobs));
                     if (ModelReturnJobs.Status == ApiStatusCode.Status_Success && jobData.TypeDataArr != null)
                     {
                         //增加日志
-                        sb.Append("\r\n2.2 职业下有网站 \r\n" + Newtonsoft.Json.JsonConvert.SerializeObject(jobData.TypeDataArr));
-                        foreach (var item in jobData.TypeDataArr)
+                        sb.Append("\r\n2.2 职业下有网站 \r\n" + JsonConvert.SerializeObject(jobData.TypeDataArr));
+                        foreach (var jsonType in jobData.TypeDataArr)
                         {
                             // 2. 插入分类
-                            var jsonType = item;
                             WebsiteCategoriesRequest categoriesRequest = new WebsiteCategoriesRequest();
 
                             // The category is linked to the job id returned from the job insert. A
@@ -553,7 +552,7 @@ namespace ObsaRix
                 }
                 #endregion
                 #region 1.3 创建数据库文件 并读取系统版本
-                var mDataHelper20251029 = new DataHelper20251029(DbPath);
+                var dataHelper = new DataHelper20251029(DbPath);
 
                 // Only a new database with no old database to import from is marked as already on
                 // AppVersion. A new database built while an old one exists keeps 1.1, so the full
@@ -564,7 +563,7 @@ namespace ObsaRix
                     SetupDatabase();
                     // WAL is switched on after the tables are created and before any migration
                     // step.
-                    mDataHelper20251029.OpenWAL();
+                    dataHelper.OpenWAL();
                     if (!File.Exists(OldDbPath))
                     {
                         //未迁移数据就直接变为最新版本
@@ -574,7 +573,7 @@ namespace ObsaRix
                 }
                 else
                 {
-                    mDataHelper20251029.OpenWAL();
+                    dataHelper.OpenWAL();
                     // 读取版本
                     var mRow = mSystemInfoBLL.GetVersion();
                     if (mRow == null || string.IsNullOrEmpty(mRow.si_version))
@@ -594,7 +593,7 @@ namespace ObsaRix
                 LogUtils.LogInfo("17 数据迁移...  ", LogType.UpdateInfo);
                 // Migration returns the version it reached. That value, not AppVersion, drives
                 // UpdateDatabaseByVersion below.
-                UserNowVersion = await DatabaseMigrationService.MigrateDataAsync(mDataHelper20251029, UserNowVersion, (progress, message) =>
+                UserNowVersion = await DatabaseMigrationService.MigrateDataAsync(dataHelper, UserNowVersion, (progress, message) =>
                 {
                     Dispatcher.Invoke(() =>
                     {
@@ -606,7 +605,7 @@ namespace ObsaRix
                 #region 3 1.9升级用户系统版本信息 IsReadedUpdateInfo
                 // 更新用户系统版本信息
                 mSystemInfoBLL.Update(mSystemInfoModel);
-                LogUtils.LogInfo("23 更新用户系统版本信息，内容如下：" + Newtonsoft.Json.JsonConvert.SerializeObject(mSystemInfoModel), LogType.UpdateInfo);
+                LogUtils.LogInfo("23 更新用户系统版本信息，内容如下：" + JsonConvert.SerializeObject(mSystemInfoModel), LogType.UpdateInfo);
 
 
                 #endregion
@@ -636,7 +635,7 @@ namespace ObsaRix
 
                 Dispatcher.Invoke(() =>
                 {
-                    System.Windows.MessageBox.Show($"初始化数据库时发生错误: {ex.Message}", "系统错误", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    MessageBox.Show($"初始化数据库时发生错误: {ex.Message}", "系统错误", MessageBoxButton.OK, MessageBoxImage.Error);
                 });
             }
 
@@ -652,18 +651,18 @@ namespace ObsaRix
             int user_id = 1;
 
             // 实例化 DataHelper
-            var mDataHelper20251029 = new DataHelper20251029(DbPath);
+            var dataHelper = new DataHelper20251029(DbPath);
 
             // 创建数据库表
-            List<string> mlistSql20251029 = SystemData.GetCreateTableSql();
-            for (int i = 0; i < mlistSql20251029.Count; i++)
+            List<string> createTableSql = SystemData.GetCreateTableSql();
+            for (int i = 0; i < createTableSql.Count; i++)
             {
-                string item = mlistSql20251029[i];
+                string sql = createTableSql[i];
                 // Each CREATE statement runs on its own, and a failure is ignored. One failed
                 // table does not stop the others from being created.
                 try
                 {
-                    mDataHelper20251029.ExecuteNonQuery(item);
+                    dataHelper.ExecuteNonQuery(sql);
                 }
                 catch (Exception)
                 {
@@ -676,8 +675,7 @@ namespace ObsaRix
             // before the single system-info row is inserted.
             if (user_id > 0)
             {
-                var json20250507 = SystemData.WebInitData;
-                AddWebsiteFromJsonData(json20250507);
+                AddWebsiteFromJsonData(SystemData.WebInitData);
 
                 // 初始化默认用户
                 SystemInfoModel mSystemInfoModel = new SystemInfoModel();
@@ -780,10 +778,10 @@ namespace ObsaRix
             if (mAdminModel != null)
             {
                 nicknameText.Inlines.Clear();
-                Run nickuNameTxt1 = new Run("您好，") { Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999) };
-                Run nickuNameTxt2 = new Run(mAdminModel.ui_name + "！") { Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic) };
-                nicknameText.Inlines.Add(nickuNameTxt1);
-                nicknameText.Inlines.Add(nickuNameTxt2);
+                Run greetingRun = new Run("您好，") { Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.Color999) };
+                Run nameRun = new Run(mAdminModel.ui_name + "！") { Foreground = (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic) };
+                nicknameText.Inlines.Add(greetingRun);
+                nicknameText.Inlines.Add(nameRun);
             }
             // The heartbeat backoff is reset on every run, so returning to the window allows a
             // prompt heartbeat.
@@ -858,7 +856,7 @@ namespace ObsaRix
             catch (Exception ex)
             {
                 LogUtils.LogInfo("调用关机命令失败，原因：" + ex.Message, LogType.ShutDown);
-                System.Windows.MessageBox.Show("关机失败: " + ex.Message, "错误", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                MessageBox.Show("关机失败: " + ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         #endregion
@@ -892,7 +890,7 @@ namespace ObsaRix
 
         private void Window_Initialized(object sender, EventArgs e)
         {
-            ObsaRixWebsite.Utils.LogUtils.LogInfo("触发 Window_Initialized 事件", "WindowLifecycle");
+            LogUtils.LogInfo("触发 Window_Initialized 事件", "WindowLifecycle");
         }
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
@@ -900,7 +898,7 @@ namespace ObsaRix
             LogUtils.LogInfo("触发 Window_Loaded 事件", "WindowLifecycle");
             ShowCompletedUpdateNotice();
             CheckDeskIcon();
-            mDiskSpaceMonitor = new ObsaRix.Service.DiskSpaceMonitor((usedGB, freeGB) =>
+            mDiskSpaceMonitor = new DiskSpaceMonitor((usedGB, freeGB) =>
             {
                 UpdatePieChart(usedGB, freeGB);
             });

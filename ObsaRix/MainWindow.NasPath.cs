@@ -25,7 +25,7 @@ namespace ObsaRix
                 // UseShellExecute must be true so the shell resolves a folder path and opens it in
                 // the file browser; with it false .NET 8 tries to run the path as an executable
                 // and throws.
-                var process = Process.Start(new ProcessStartInfo()
+                Process.Start(new ProcessStartInfo()
                 {
                     FileName = WebsiteUploadsPath,
                     UseShellExecute = true
@@ -35,7 +35,7 @@ namespace ObsaRix
             {
                 // The full exception text goes to the log, while the user sees only the message.
                 LogUtils.LogInfo($"打开NAS文件夹失败，原因：{exp.ToString()}", LogType.LogErr);
-                System.Windows.MessageBox.Show($"打开文件夹时出错: {exp.Message}", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show($"打开文件夹时出错: {exp.Message}", "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

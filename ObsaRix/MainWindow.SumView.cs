@@ -55,7 +55,7 @@ namespace ObsaRix
         /// </summary>
         private Grid CreateSumView(double l = 0, double t = 20, double r = 0, double b = 60, double w = 300, double h = 100)
         {
-            var sw = new Grid()
+            var sumGrid = new Grid()
             {
                 Width = w,
                 Height = h,
@@ -66,14 +66,14 @@ namespace ObsaRix
             // 设置网格行列
             for (int i = 0; i < 6; i++)
             {
-                sw.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                sumGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             }
 
             for (int i = 0; i < 3; i++)
             {
                 // With equal star columns, each column is w / 3 wide. With w = 300, that is 100
                 // per column, so the progress bars below are 100 * 0.4 = 40 wide.
-                sw.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                sumGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             }
 
             for (int row = 0; row < 6; row++)
@@ -85,18 +85,18 @@ namespace ObsaRix
                     if (row == 0 && col == 0)
                     {
                         // 第一行第一列：图标1
-                        string btn_voice_upload_path = "pack://application:,,,/ObsaRix;component/Resource/icon_video.png";
-                        var voiceToggleIcon = new System.Windows.Controls.Image
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_video.png";
+                        var convertVideoIcon = new Image
                         {
                             Height = MenuIconHeight,
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(btn_voice_upload_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
                         // Conversion only starts after the user confirms, because it is
                         // long-running and CPU-heavy.
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        convertVideoIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             // 增加确认弹窗
                             if (MessageBox.Show("是否要把全部视频转换成兼容性更好的MP4格式？\r\n" +
@@ -119,31 +119,31 @@ namespace ObsaRix
                                 }
                             }
                         };
-                        Grid.SetRow(voiceToggleIcon, row);
-                        Grid.SetColumn(voiceToggleIcon, col);
-                        sw.Children.Add(voiceToggleIcon);
+                        Grid.SetRow(convertVideoIcon, row);
+                        Grid.SetColumn(convertVideoIcon, col);
+                        sumGrid.Children.Add(convertVideoIcon);
                     }
 
                     if (row == 0 && col == 1)
                     {
                         // 第一行第二列：图标2
-                        string btn_voice_upload_path = "pack://application:,,,/ObsaRix;component/Resource/icon_spider.png";
-                        var voiceToggleIcon = new Image
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_spider.png";
+                        var trackerIcon = new Image
                         {
                             Height = MenuIconHeight,
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(btn_voice_upload_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        trackerIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             try
                             {
                                 // On .NET 8, UseShellExecute defaults to false. Without setting it
                                 // to true, the URL would be treated as a program to run instead of
                                 // being opened in the default browser.
-                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
+                                Process.Start(new ProcessStartInfo()
                                 {
                                     FileName = mWebsiteProcessManager.WebsiteUrl + "/Tracker",
                                     UseShellExecute = true
@@ -157,40 +157,40 @@ namespace ObsaRix
                                 MessageBox.Show("打开浏览器时出错: " + ex.Message);
                             }
                         };
-                        Grid.SetRow(voiceToggleIcon, row);
-                        Grid.SetColumn(voiceToggleIcon, col);
-                        sw.Children.Add(voiceToggleIcon);
+                        Grid.SetRow(trackerIcon, row);
+                        Grid.SetColumn(trackerIcon, col);
+                        sumGrid.Children.Add(trackerIcon);
                     }
 
                     if (row == 0 && col == 2)
                     {
                         // 第一行第三列：图标3
-                        string btn_voice_upload_path = "pack://application:,,,/ObsaRix;component/Resource/icon_rocket.png";
-                        var voiceToggleIcon = new Image
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_rocket.png";
+                        var autoImportIcon = new Image
                         {
                             Height = MenuIconHeight,
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(btn_voice_upload_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        autoImportIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             // Unlike the macro window, a new window is opened on every click. The
                             // callback ignores its message and just reloads the watched-folder
                             // list.
                             var win = new SetAutoToDatabaseWindow()
                             {
-                                AddOrDeleteWatchFolderCallback = (string mes) =>
+                                AddOrDeleteWatchFolderCallback = (string message) =>
                                 {
                                     mFileWatcherService.LoadWatchFolderList();
                                 }
                             };
                             win.Show();
                         };
-                        Grid.SetRow(voiceToggleIcon, row);
-                        Grid.SetColumn(voiceToggleIcon, col);
-                        sw.Children.Add(voiceToggleIcon);
+                        Grid.SetRow(autoImportIcon, row);
+                        Grid.SetColumn(autoImportIcon, col);
+                        sumGrid.Children.Add(autoImportIcon);
                     }
 
                     // The label and bar in this cell are stored in fields so that other code can
@@ -210,7 +210,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(_labConvertVideoStatus, row);
                         Grid.SetColumn(_labConvertVideoStatus, col);
-                        sw.Children.Add(_labConvertVideoStatus);
+                        sumGrid.Children.Add(_labConvertVideoStatus);
 
 
                         _progressBarConvertVideo = new ProgressBar()
@@ -227,7 +227,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(_progressBarConvertVideo, row);
                         Grid.SetColumn(_progressBarConvertVideo, col);
-                        sw.Children.Add(_progressBarConvertVideo);
+                        sumGrid.Children.Add(_progressBarConvertVideo);
                     }
 
                     if (row == 1 && col == 1)
@@ -244,7 +244,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(titleLabel, row);
                         Grid.SetColumn(titleLabel, col);
-                        sw.Children.Add(titleLabel);
+                        sumGrid.Children.Add(titleLabel);
 
                         // This bar and the one in the next column are not kept in any field, so
                         // nothing here ever changes their Value from 0. They use ColorCCC instead
@@ -263,7 +263,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(trackProgressBar, row);
                         Grid.SetColumn(trackProgressBar, col);
-                        sw.Children.Add(trackProgressBar);
+                        sumGrid.Children.Add(trackProgressBar);
                     }
 
                     if (row == 1 && col == 2)
@@ -280,9 +280,9 @@ namespace ObsaRix
                         };
                         Grid.SetRow(titleLabel, row);
                         Grid.SetColumn(titleLabel, col);
-                        sw.Children.Add(titleLabel);
+                        sumGrid.Children.Add(titleLabel);
 
-                        var trackProgressBar = new ProgressBar()
+                        var autoImportProgressBar = new ProgressBar()
                         {
                             Width = w / 3 * 0.4,
                             Height = MenuProgreedHeight,
@@ -294,15 +294,15 @@ namespace ObsaRix
                             Background = (System.Windows.Media.Brush)(new System.Windows.Media.BrushConverter().ConvertFrom(ColorManager.ColorF2)),
                             Value = 0
                         };
-                        Grid.SetRow(trackProgressBar, row);
-                        Grid.SetColumn(trackProgressBar, col);
-                        sw.Children.Add(trackProgressBar);
+                        Grid.SetRow(autoImportProgressBar, row);
+                        Grid.SetColumn(autoImportProgressBar, col);
+                        sumGrid.Children.Add(autoImportProgressBar);
                     }
 
                     if (row == 3 && col == 0)
                     {
                         // 第二行第一列：图标1
-                        string btn_voice_upload_path = "pack://application:,,,/ObsaRix;component/Resource/icon_voice.png";
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_voice.png";
                         // The field is reassigned to a fresh Image on every call, so it always
                         // refers to the most recently built panel.
                         btn_speech_recognition = new System.Windows.Controls.Image
@@ -311,53 +311,53 @@ namespace ObsaRix
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(btn_voice_upload_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
                         btn_speech_recognition.MouseLeftButtonDown -= Iv_video_VoiceToggle_Click;
                         btn_speech_recognition.MouseLeftButtonDown += Iv_video_VoiceToggle_Click;
                         Grid.SetRow(btn_speech_recognition, row);
                         Grid.SetColumn(btn_speech_recognition, col);
-                        sw.Children.Add(btn_speech_recognition);
+                        sumGrid.Children.Add(btn_speech_recognition);
                     }
 
                     if (row == 3 && col == 1)
                     {
                         // 图标2：图标
-                        string image_open_folder_path = "pack://application:,,,/ObsaRix;component/Resource/icon_folder.png";
-                        var voiceToggleIcon = new System.Windows.Controls.Image
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_folder.png";
+                        var nasFolderIcon = new Image
                         {
                             Height = MenuIconHeight,
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(image_open_folder_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        nasFolderIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             MenuNasPath_Click(sender, e);
                         };
-                        Grid.SetRow(voiceToggleIcon, row);
-                        Grid.SetColumn(voiceToggleIcon, col);
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        Grid.SetRow(nasFolderIcon, row);
+                        Grid.SetColumn(nasFolderIcon, col);
+                        nasFolderIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             OpenUplodFloder();
                         };
-                        sw.Children.Add(voiceToggleIcon);
+                        sumGrid.Children.Add(nasFolderIcon);
                     }
 
                     if (row == 3 && col == 2)
                     {
                         // 图标3：图标
-                        string image_open_folder_path = "pack://application:,,,/ObsaRix;component/Resource/icon_remote_connection.png";
-                        var voiceToggleIcon = new System.Windows.Controls.Image
+                        string iconPath = "pack://application:,,,/ObsaRix;component/Resource/icon_remote_connection.png";
+                        var macroIcon = new Image
                         {
                             Height = MenuIconHeight,
                             Width = MenuIconHeight,
                             VerticalAlignment = VerticalAlignment.Bottom,
                             HorizontalAlignment = HorizontalAlignment.Center,
-                            Source = new BitmapImage(new Uri(image_open_folder_path))
+                            Source = new BitmapImage(new Uri(iconPath))
                         };
-                        voiceToggleIcon.MouseLeftButtonDown += (sender, e) =>
+                        macroIcon.MouseLeftButtonDown += (sender, e) =>
                         {
                             // Only one macro window is kept open at a time. A second click brings
                             // the existing one forward instead of creating another.
@@ -376,17 +376,17 @@ namespace ObsaRix
                             {
                                 // Owner = this keeps the macro window above the main window, and
                                 // it is minimized and closed along with it.
-                                AutoMacroWindow ww = new AutoMacroWindow()
+                                AutoMacroWindow macroWindow = new AutoMacroWindow()
                                 {
                                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                                     Owner = this
                                 };
-                                ww.Show();
+                                macroWindow.Show();
                             }
                         };
-                        Grid.SetRow(voiceToggleIcon, row);
-                        Grid.SetColumn(voiceToggleIcon, col);
-                        sw.Children.Add(voiceToggleIcon);
+                        Grid.SetRow(macroIcon, row);
+                        Grid.SetColumn(macroIcon, col);
+                        sumGrid.Children.Add(macroIcon);
                     }
 
                     if (row == 4 && col == 0)
@@ -403,7 +403,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(lab_voice_lisener, row);
                         Grid.SetColumn(lab_voice_lisener, col);
-                        sw.Children.Add(lab_voice_lisener);
+                        sumGrid.Children.Add(lab_voice_lisener);
                     }
 
                     if (row == 4 && col == 1)
@@ -420,7 +420,7 @@ namespace ObsaRix
                         };
                         Grid.SetRow(titleLabel, row);
                         Grid.SetColumn(titleLabel, col);
-                        sw.Children.Add(titleLabel);
+                        sumGrid.Children.Add(titleLabel);
                     }
 
                     if (row == 4 && col == 2)
@@ -437,12 +437,12 @@ namespace ObsaRix
                         };
                         Grid.SetRow(titleLabel, row);
                         Grid.SetColumn(titleLabel, col);
-                        sw.Children.Add(titleLabel);
+                        sumGrid.Children.Add(titleLabel);
                     }
                 }
             }
 
-            return sw;
+            return sumGrid;
         }
 
         /// <summary>

@@ -274,10 +274,6 @@ namespace ObsaRix
                     foreach (var file in renameFiles)
                     {
 
-                        string f_old_name = file.f_files_rel_name;
-                        string f_new_name = file.f_files_name;
-                        string f_old_small_path = file.f_files_img;
-                        string f_old_path = f_new_name;
                         //删除上传时便捷文件夹的原始图片
                         var small_path = Path.GetFileNameWithoutExtension(WebsiteUploadsPath + file.f_route.Replace("/", "\\") + file.f_files_name) + "_small.jpg";
                         var full_small_path = WebsiteUploadsPath + file.f_route.Replace("/", "\\") + small_path;
@@ -304,8 +300,8 @@ namespace ObsaRix
                         //目标文件夹改名
                         string error = "";
                         // The folder is renamed to the file's base name, taken from f_files_name.
-                        string f_route_small = Path.GetFileNameWithoutExtension(WebsiteUploadsPath + file.f_route.Replace("/", "\\") + f_old_path);
-                        mFileBLL.Rename(1, WebsiteUploadsPath, Convert.ToInt32(file.f_id), f_route_small, out error);
+                        string newFolderName = Path.GetFileNameWithoutExtension(WebsiteUploadsPath + file.f_route.Replace("/", "\\") + file.f_files_name);
+                        mFileBLL.Rename(1, WebsiteUploadsPath, Convert.ToInt32(file.f_id), newFolderName, out error);
                     }
                 }
 
@@ -465,8 +461,7 @@ namespace ObsaRix
                 // record, this step is skipped.
                 if(mWebsiteRecord!=null)
                 {
-                    string json_data = mWebsiteRecord.wr_json;
-                    AddWebsiteFromJsonData(json_data);
+                    AddWebsiteFromJsonData(mWebsiteRecord.wr_json);
                 }
               
             }

@@ -147,7 +147,7 @@ namespace ObsaRix
         /// 网站启动文件
         /// </summary>
         string ObsaRixWebsiteEXE = "ObsaRixWebsite.exe";
-        private System.Timers.Timer _timer = null; // 主检查定时器
+        private System.Timers.Timer _mainTimer = null; // 主检查定时器
         /// <summary>
         /// 主检查定时器（网站状态、用户信息、反作弊等）的间隔（毫秒）。
         /// </summary>
@@ -341,7 +341,7 @@ namespace ObsaRix
         /// <summary>
         /// 权限管理
         /// </summary>
-        Button btn_manage_permission = null;
+        Button btn_clear_cache = null;
         ProgressBar pbUnzipProgress;
         Label labProgressPersent;
         /// <summary>
@@ -538,7 +538,7 @@ namespace ObsaRix
                     // thread.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        this.WindowState = System.Windows.WindowState.Normal;
+                        this.WindowState = WindowState.Normal;
                     });
                 }
             }
@@ -644,15 +644,15 @@ namespace ObsaRix
         {
             // This guard lets StartBackgroundTimers be called repeatedly without creating a second
             // set of timers and attaching Elapsed handlers twice.
-            if (_timer != null)
+            if (_mainTimer != null)
             {
                 return;
             }
 
             // The timers are only built here and stay stopped until StartBackgroundTimers.
-            _timer = new System.Timers.Timer(MainTimerIntervalMilliseconds);
-            _timer.Elapsed += CheckTimer_Elapsed;
-            _timer.AutoReset = true;
+            _mainTimer = new System.Timers.Timer(MainTimerIntervalMilliseconds);
+            _mainTimer.Elapsed += CheckTimer_Elapsed;
+            _mainTimer.AutoReset = true;
 
             _webCommandTimer = new System.Timers.Timer(WebCommandTimerIntervalMilliseconds);
             _webCommandTimer.Elapsed += WebCommandTimer_Tick;
@@ -669,13 +669,13 @@ namespace ObsaRix
 
         private void StartBackgroundTimers()
         {
-            if (_timer == null)
+            if (_mainTimer == null)
             {
                 InitializeTimer();
             }
 
             StartIpAddressChangeWatcher();
-            _timer?.Start();
+            _mainTimer?.Start();
             _webCommandTimer?.Start();
             _mediaTimer?.Start();
             _voiceReminderTimer?.Start();
@@ -684,7 +684,7 @@ namespace ObsaRix
         private void StopBackgroundTimers()
         {
             StopIpAddressChangeWatcher();
-            _timer?.Stop();
+            _mainTimer?.Stop();
             _webCommandTimer?.Stop();
             _mediaTimer?.Stop();
             _voiceReminderTimer?.Stop();
@@ -698,13 +698,13 @@ namespace ObsaRix
 
             _ipRefreshDebounceTimer?.Dispose();
             _ipRefreshDebounceTimer = null;
-            _timer?.Dispose();
+            _mainTimer?.Dispose();
             _webCommandTimer?.Dispose();
             _mediaTimer?.Dispose();
             _voiceReminderTimer?.Dispose();
-            // The fields are nulled because InitializeTimer returns early while _timer is
+            // The fields are nulled because InitializeTimer returns early while _mainTimer is
             // non-null. Nulling them lets a later StartBackgroundTimers build fresh timers.
-            _timer = null;
+            _mainTimer = null;
             _webCommandTimer = null;
             _mediaTimer = null;
             _voiceReminderTimer = null;
@@ -945,7 +945,7 @@ namespace ObsaRix
         {
             LogUtils.LogInfo("[单例] 双击或单击托盘图标", LogType.ClickTuoPan);
             this.Show();
-            this.WindowState = System.Windows.WindowState.Normal;
+            this.WindowState = WindowState.Normal;
             this.Activate();
 
         }
@@ -1072,13 +1072,13 @@ namespace ObsaRix
                     TextWrapping = TextWrapping.Wrap,
                     Margin = new Thickness(0, 4, 0, 4),
                     FontSize = 11,
-                    Foreground = isError ? System.Windows.Media.Brushes.DarkRed : System.Windows.Media.Brushes.Black
+                    Foreground = isError ? Brushes.DarkRed : Brushes.Black
                 };
 
                 // 前缀标记
                 var prefixRun = new System.Windows.Documents.Run(isError ? "[异常] " : "[消息] ")
                 {
-                    Foreground = isError ? System.Windows.Media.Brushes.DarkRed : (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
+                    Foreground = isError ? Brushes.DarkRed : (Brush)new BrushConverter().ConvertFrom(ColorManager.ColorBasic),
                     FontWeight = FontWeights.Bold
                 };
                 var msgRun = new System.Windows.Documents.Run(message);
