@@ -76,10 +76,13 @@ public class ServiceTests
 
             File.Move(Path.Combine(watched, "album", "deep", "a.txt"), Path.Combine(watched, "album", "deep", "renamed.txt"));
             // 下载中的临时文件一直被浏览器打开着，下载完成才改成正式文件名
+            // （Linux 上的共享锁在创建之后才加上，所以先在外面打开再移入，免得监控抢在加锁之前读到它）
             string download = Path.Combine(watched, "sub", "b.jpg.crdownload");
-            using (var stream = new FileStream(download, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+            string opened = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".crdownload");
+            using (var stream = new FileStream(opened, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
             {
                 stream.WriteByte(1);
+                File.Move(opened, download);
                 await Task.Delay(300);
                 File.Move(download, Path.Combine(watched, "sub", "b.jpg"));
             }
